@@ -1,0 +1,15 @@
+using System.Security.Cryptography;
+using Xamarin.Forms;
+using Java.Net;
+using Java.Security;
+
+namespace HomeCareLogger
+{
+    /// <summary>
+    /// Fields start as empty strings, so readers never see null unless a caller assigns it.
+    /// </summary>
+    public class FailData {
+        public string function = "";
+        public string error = "";
+    }
+}

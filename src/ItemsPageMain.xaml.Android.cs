@@ -1,0 +1,26 @@
+using Android;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using Xamarin.Forms.Xaml;
+using Xamarin.Forms;
+using HomeCareLogger.Models;
+using HomeCareLogger.Views;
+using HomeCareLogger.ViewModels;
+using Xamarin.Forms.Internals;
+
+namespace HomeCareLogger.Views
+{
+    /// <summary>
+    /// Holds an ID and a description, with no behaviour beyond these two properties.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    class LifeStoryDisplay
+    {
+        public int ID { get; set; }
+        public string Description { get; set; }
+    }
+}
