@@ -16,6 +16,7 @@ namespace HomeCareLogger.Views
         public int nGID;
         public int nLock;
         public int nNextSegment;
+        public int nPrevSegment;
         public int pos;
     }
 }

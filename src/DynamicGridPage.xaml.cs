@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using HomeCareLogger.Models;
 using HomeCareLogger.ViewModels;
-using HomeCareLogger.Controllers;
 using Plugin.Permissions;
 
 namespace HomeCareLogger.Views

@@ -1,10 +1,3 @@
-using Android;
-using Android.App;
-using Android.Content;
-using Android.OS;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using HomeCareLogger.Models;

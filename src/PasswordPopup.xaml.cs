@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Rg.Plugins.Popup.Animations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static HomeCareLogger.db_Login;
 
 namespace HomeCareLogger.Views
 {

@@ -1,9 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using ZXing;
-using ZXing.Net.Mobile.Forms;
 using PCLCrypto;
 using Xamarin.Essentials;
 using HomeCareLogger.Views;

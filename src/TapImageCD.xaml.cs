@@ -1,4 +1,3 @@
-using HomeCareLogger.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,11 +1,8 @@
 using System;
-using Rg.Plugins.Popup.Services;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using ZXing.Net.Mobile.Forms;
-using ZXing.Net.Mobile.Android;
 using ZXing.Client;
 using ZXing;
 

@@ -1,5 +1,4 @@
 using System;
-using ZXing.Net.Mobile.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.CodeDom.Compiler;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
 using ZXing;
-using ZXing.Net.Mobile.Forms;
 
 using Plugin.Geolocator;
 using Plugin.Permissions;

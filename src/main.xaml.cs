@@ -5,8 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using HomeCareLogger.Models;
-using HomeCareLogger.DataControllers;
-using HomeCareLogger.resx;
 
 using Xamarin.Forms.Xaml.Diagnostics;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Services;
 
 namespace HomeCareLogger.Views
 {

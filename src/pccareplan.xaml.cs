@@ -1,4 +1,3 @@
-using HomeCareLogger.DataModel;
 using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Extensions;
 using System;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static HomeCareLogger.MainPage;
 
 namespace HomeCareLogger.Views
 {
@@ -35,7 +34,7 @@ namespace HomeCareLogger.Views
                 {
                     // Outside mode 0 the carer comes from the cbEmployeesC picker, mapped through
                     // xref into ler. The tapped label then only supplies the time segment.
-                    STRUCTURES.objLogEmpListRecord l1 = this.ler[this.xref[this.cbEmployeesC.SelectedIndex]];
+                    EmployeeRecord l1 = this.ler[this.xref[this.cbEmployeesC.SelectedIndex]];
                     if (this.rotaMove.Tags[this.rotaSel].type == 4 || this.rotaMove.Tags[this.rotaSel].type == 3 || this.rotaMove.Tags[this.rotaSel].type == 2)
                     {
                         List<RotaException> messages = new List<RotaException>();
@@ -509,7 +508,7 @@ namespace HomeCareLogger.Views
                                         {
                                             if (this.cbEmployees.SelectedIndex >= 0)
                                             {
-                                                STRUCTURES.objLogEmpListRecord l1 = this.ler[this.xref[this.cbEmployeesC.SelectedIndex]];
+                                                EmployeeRecord l1 = this.ler[this.xref[this.cbEmployeesC.SelectedIndex]];
                                                 List<RotaException> messages = new List<RotaException>();
 
                                                 RotaException r1 = new RotaException();

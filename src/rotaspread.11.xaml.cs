@@ -32,7 +32,7 @@ namespace HomeCareLogger.Views
 						int st1m = rotaMove.seg * 15 - st1 * 60;
 						int st2 = l.seg / 4;
 						int st2m = l.seg * 15 - st2 * 60;
-						ClientEmployee ce = this.ler[xref[cbEmployees.SelectedIndex]];
+						EmployeeRecord ce = this.ler[xref[cbEmployees.SelectedIndex]];
 						// A time critical call may change staff but not time. The check compares
 						// hour and minute of the source and target cells, so a move to the same
 						// time is still allowed.
@@ -83,7 +83,7 @@ namespace HomeCareLogger.Views
 						int st1m = rotaMove.seg * 15 - st1 * 60;
 						int st2 = l.seg / 4;
 						int st2m = l.seg * 15 - st2 * 60;
-						ClientEmployee ce;
+						EmployeeRecord ce;
 						// An employeeid of -1 is set by "Allocate all displayed calls of this
 						// contract type", and 0 by a single "Allocate". This marker picks which
 						// request is sent.
@@ -203,7 +203,7 @@ namespace HomeCareLogger.Views
 				if (l.BackgroundColor == Color.White || l.BackgroundColor == Color.LemonChiffon)
 				{
 					if (cbEmployees.SelectedIndex >= 0) {
-						ClientEmployee ce = ler[xref[cbEmployees.SelectedIndex]];
+						EmployeeRecord ce = ler[xref[cbEmployees.SelectedIndex]];
 						// Each feature is offered only above a given web service version number,
 						// so an older service never receives a request it does not know.
 						if (App.mp.Int32Parse(App.m_szServiceVer) > 1000) {
@@ -364,7 +364,7 @@ namespace HomeCareLogger.Views
 											{
 												szArea = szArea.Substring(0, szArea.Length - 1);
 											}
-											ClientEmployee ce = ler[xref[cbEmployees.SelectedIndex]];
+											EmployeeRecord ce = ler[xref[cbEmployees.SelectedIndex]];
 											DateTime d1 = l.dt;
 											// The end-date picker is bounded by the tapped cell's
 											// date and the last displayed day. A request is sent
@@ -492,7 +492,7 @@ namespace HomeCareLogger.Views
 											{
 												szArea = szArea.Substring(0, szArea.Length - 1);
 											}
-											ClientEmployee ce = ler[xref[cbEmployees.SelectedIndex]];
+											EmployeeRecord ce = ler[xref[cbEmployees.SelectedIndex]];
 											DateTime d1 = l.dt;
 											DateTime d2 = DateTime.Parse(m_szTo).Date;
 											selectenddate sed = new selectenddate();
@@ -523,7 +523,7 @@ namespace HomeCareLogger.Views
 									{
 										if (cbEmployees.SelectedIndex >= 0)
 										{
-											ClientEmployee ce = ler[xref[cbEmployees.SelectedIndex]];
+											EmployeeRecord ce = ler[xref[cbEmployees.SelectedIndex]];
 											List<RotaException> ler1 = new List<RotaException>();
 											RotaException re1 = new RotaException();
 											ler1.Add(re1);

@@ -7,7 +7,6 @@ using Xamarin.Essentials;
 
 using Plugin.Geolocator;
 
-using Rg.Plugins.Popup.Services;
 
 namespace HomeCareLogger.Views
 {

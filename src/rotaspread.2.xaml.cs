@@ -1,5 +1,4 @@
 using HomeCareLogger.ViewModels;
-using Plugin.CurrentActivity;
 using System;
 using System.Collections.Generic;
 using Xamarin.Essentials;

@@ -10,7 +10,6 @@ using System.Net.Http;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Android.Content;
 using Rg.Plugins.Popup.Extensions;
 
 namespace HomeCareLogger.Views

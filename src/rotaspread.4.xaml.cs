@@ -1,5 +1,3 @@
-using HomeCareLogger.Libraries;
-using Plugin.CurrentActivity;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -1,8 +1,4 @@
-using Android.Bluetooth;
 using HomeCareLogger;
-using HomeCareLogger.Droid;
-using Java.Util;
-using Plugin.CurrentActivity;
 using Plugin.Geolocator;
 using System;
 using System.Linq;

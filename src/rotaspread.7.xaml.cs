@@ -1,7 +1,6 @@
 namespace HomeCareLogger.Views
 {
     using System;
-    using Rg.Plugins.Popup.Services;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 

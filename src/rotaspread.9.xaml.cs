@@ -3,9 +3,10 @@ using System.Xml.Serialization;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
+using Picker = Xamarin.Forms.Picker;
+using ScrollView = Xamarin.Forms.ScrollView;
 namespace HomeCareLogger.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class rotaspread : ContentPage
     {
         private StackLayout MainLayout;

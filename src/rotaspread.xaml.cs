@@ -8,7 +8,6 @@ using Rg.Plugins.Popup.Extensions;
 
 namespace HomeCareLogger.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class rotaspread : ContentPage
 	{
         bool bFirst = true;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using HomeCareLogger.Infrastructure;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
 using System.Xml.Linq;

@@ -1,5 +1,4 @@
 using System;
-using HomeCareLogger.ClassLibrary;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,6 @@
-using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;
-using Android;
 
 
 namespace HomeCareLogger.Views

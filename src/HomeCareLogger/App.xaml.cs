@@ -439,7 +439,7 @@ namespace HomeCareLogger
 
 
         public void CallServerFunctionRetry(Page pg, String szFunction, Boolean bSend, Func<string, Boolean> HandleOutput,
-            Func<FailData, Boolean> HandleFail, Boolean bDecrypt)
+            Func<FailData, Boolean> HandleFail, Boolean bDecrypt = true)
         {
             CallServerFunctionRetryOff(pg, szFunction, bSend, HandleOutput, HandleFail, bDecrypt, null, false);
         }

@@ -1,7 +1,5 @@
 using System.Security.Cryptography;
 using Xamarin.Forms;
-using Java.Net;
-using Java.Security;
 
 namespace HomeCareLogger
 {
