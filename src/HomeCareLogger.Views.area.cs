@@ -155,6 +155,11 @@ namespace HomeCareLogger.Views {
                 ToggledEventArgs args = (ToggledEventArgs)e;
                 bool newVal = args.Value;
 
+                // A cell let go when Select All / Deselect All refill the list loses its item, which
+                // turns its switch off: that is not the user's choice.
+                if (BindingContext == null)
+                    return;
+
                 // Check to see if existing item
                 bool bfound = true;
                 for(int i=0;i<App.mp.selectedAreas.Count;i++)

@@ -9,7 +9,7 @@ namespace HomeCareLogger.Views
     public class RotaException
     {
         public int contractid;
-        public string message = "";
+        public string message { get; set; } = "";
         public int rotaid;
         public string button = "";
         public int calltype = -1;
@@ -17,8 +17,13 @@ namespace HomeCareLogger.Views
         public int segSt = -1;
         public int segEn = -1;
         public string szEmployee = "";
-        public string notes = "";
+        public string notes { get; set; } = "";
         public string standOutMessage = "";
         public FormattedString szDisplayText = new FormattedString();
+        // What the slot popup (rotaspread.5 ShowPopup) binds to: the warning mark, the Edit button
+        // and the notes line.
+        public bool bIsExceptional => (type >= 0 && type <= 3) || standOutMessage != "";
+        public bool bIsWorkingCall => button == "Edit";
+        public bool bHasNotes => notes != "";
     }
 }

@@ -52,11 +52,12 @@ namespace HomeCareLogger.Views
             if (cbClient.SelectedIndex > 0)
                 szClient = szClientRows[cbClient.SelectedIndex - 1][1];
 
-            // Build Areas string
+            // Build Areas string: all areas, or the one chosen in the Area picker
             string szAreasString = "";
             foreach (string szAreaName in App.mp.selectedAreas)
             {
-                szAreasString = szAreasString + "'" + szAreaName + "',";
+                if (cbArea.SelectedIndex <= 0 || szAreaName == cbArea.Items[cbArea.SelectedIndex])
+                    szAreasString = szAreasString + "'" + szAreaName + "',";
             }
             if (szAreasString.Length > 0)
                 szAreasString = szAreasString.Substring(0, szAreasString.Length - 1);

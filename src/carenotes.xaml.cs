@@ -211,7 +211,7 @@ namespace HomeCareLogger.Views
                     string szNote = "";
                     int nCount = 0;
                     // nCount walks mainPanel in order until it reaches the Grid whose position
-                    // equals ins.myID. The answer comes from whichever Entry, Picker or button row
+                    // equals ins.myID. The answer comes from whichever Editor, Picker or button row
                     // that Grid holds, and the last one found wins.
                     foreach (View v in mainPanel.Children)
                         {
@@ -224,9 +224,9 @@ namespace HomeCareLogger.Views
                                     {
                                         foreach (View av in ((StackLayout)gv).Children)
                                         {
-                                            if (av.GetType() == typeof(Entry))
+                                            if (av.GetType() == typeof(Editor))
                                             {
-                                                Entry myEntry = (Entry)av;
+                                                Editor myEntry = (Editor)av;
                                                 szAns = myEntry.Text;
                                             }
                                             if (av.GetType() == typeof(Picker))
@@ -740,11 +740,11 @@ namespace HomeCareLogger.Views
                             Grid myGrid = (Grid)v;
                             foreach (View gv in myGrid.Children)
                             {
-                                if (gv == currView)
+                                if (gv == currView.Parent)
                                 {
-                                    if (gv.GetType() == typeof(Picker))
+                                    if (currView.GetType() == typeof(Picker))
                                     {
-                                        Picker myPicker = (Picker)gv;
+                                        Picker myPicker = (Picker)currView;
                                         // The count check keeps the index within ins.options.
                                         if (ins.options.Count > myPicker.SelectedIndex && ins.options[myPicker.SelectedIndex].note)
                                         {

@@ -32,7 +32,9 @@ namespace HomeCareLogger.Views
 						int st1m = rotaMove.seg * 15 - st1 * 60;
 						int st2 = l.seg / 4;
 						int st2m = l.seg * 15 - st2 * 60;
-						EmployeeRecord ce = this.ler[xref[cbEmployees.SelectedIndex]];
+						// The Carer Day view (0) has no carer picker: its target is the carer of the
+						// tapped row.
+						EmployeeRecord ce = m_nView == 0 ? this.ler.Find(x => x.employeeid == l.employeeid) : this.ler[xref[cbEmployees.SelectedIndex]];
 						// A time critical call may change staff but not time. The check compares
 						// hour and minute of the source and target cells, so a move to the same
 						// time is still allowed.
@@ -158,7 +160,7 @@ namespace HomeCareLogger.Views
 						{
 							if (cbEmployees.SelectedIndex >= 0)
 							{
-								ce = this.ler[xref[cbEmployees.SelectedIndex]];
+								ce = m_nView == 0 ? this.ler.Find(x => x.employeeid == l.employeeid) : this.ler[xref[cbEmployees.SelectedIndex]];
 								// Same time critical rule as for moving an allocated call.
 								if (rotaMove.Tags[rotaSel].standOutMessage == "Time Critical Call" && (st1 != st2 || st1m != st2m))
 								{

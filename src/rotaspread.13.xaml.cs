@@ -19,7 +19,8 @@ namespace HomeCareLogger.Views
         bool m_bConfirm;
         int m_nGridView;
         StackLayout manualLayout;
-        Label viewTitle;
+        // Made here: the slot popup sets its text before InitData builds the rest of the view.
+        Label viewTitle = new Label { FontAttributes = FontAttributes.Bold, TextColor = Color.Black };
         Label m_contract, numResult, m_employee, m_notes, m_actualNumber;
         Label m_actualNumberText, m_employeeText, m_notesText;
 
@@ -61,7 +62,6 @@ namespace HomeCareLogger.Views
                 return;
             if (manualLayout == null)
             {
-                viewTitle = new Label { FontAttributes = FontAttributes.Bold, TextColor = Color.Black };
                 m_contract = new Label { TextColor = Color.Black };
                 numResult = new Label { TextColor = Color.Black };
                 m_employeeText = new Label { Text = "Carer", TextColor = Color.Black };
@@ -74,6 +74,7 @@ namespace HomeCareLogger.Views
                 back.Clicked += (s, e) =>
                 {
                     m_nView = m_nGridView;
+                    m_nMode = m_nGridView == 2 ? 1 : 0;
                     Content = MainLayout;
                 };
                 manualLayout = new StackLayout
@@ -96,7 +97,7 @@ namespace HomeCareLogger.Views
         }
 
         /// <summary>
-        /// Shows view 11 in place of the grids; Back returns to the grid view it came from.
+        /// Shows view 11 in place of the grids; Back returns to the grid view (and its mode) it came from.
         /// </summary>
         void UpdateData(int nView)
         {

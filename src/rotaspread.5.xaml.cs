@@ -294,9 +294,10 @@ namespace HomeCareLogger.Views
                 {
                     NumberOfTapsRequired = 2
                 };
-                // Double tap outside insert mode opens the popup. In insert mode it instead
-                // selects the contract in m_contractid and narrows the visible slot range to that
-                // contract's time.
+                // Double tap outside insert mode opens the popup. In insert mode it places the
+                // Allocate or Reallocate chosen on the exception row (ClickAlloc); in manual entry
+                // (mode 5) it instead selects the contract in m_contractid and narrows the visible
+                // slot range to that contract's time.
                 tapGestureRecognizer2.Tapped += async (s, e) =>
                 {
                     if (m_bRead)
@@ -305,6 +306,11 @@ namespace HomeCareLogger.Views
                     {
                         MyLabel label = (MyLabel)s;
                         ShowPopup(label);
+                        return;
+                    }
+                    if (m_nMode != 5)
+                    {
+                        ClickAlloc(s, e);
                         return;
                     }
 

@@ -102,11 +102,9 @@ namespace HomeCareLogger.Views
 			var doubleTapGestureRecognizer = new TapGestureRecognizer();
 			doubleTapGestureRecognizer.NumberOfTapsRequired = 2;
 
-			doubleTapGestureRecognizer.Tapped += async (s, e) =>
-			{
-
-
-			};
+			// A double tap lists the cell's entries and their actions, or in insert mode places the
+			// Allocate or Reallocate chosen before.
+			doubleTapGestureRecognizer.Tapped += ClickAlloc;
 
 			// With no client or carer selected, nothing is built. The method leaves insert mode
 			// and returns false. The tap handlers created above are never attached.

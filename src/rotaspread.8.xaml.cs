@@ -71,6 +71,9 @@ namespace HomeCareLogger.Views
                                     rotaMove = ml;
                                     rotaMove.segSt = s1.segSt;
                                     rotaMove.segEn = s1.segEn;
+                                    // The allocation is sent for the date of the source cell, the
+                                    // one day this view shows.
+                                    rotaMove.dt = dtDateFrom.Date;
                                     rotaSel = i1;
                                 }
                             }

@@ -42,6 +42,14 @@ public static class Server
         WebApplication app = builder.Build();
         app.MapPost("/GPSService/Service1.asmx/{fn}", (string fn, HttpRequest request) => Handle(fn, request, conn, true));
         app.MapPost("/RegistrationService/Customer.asmx/{fn}", (string fn, HttpRequest request) => Handle(fn, request, conn, false));
+        // Customers registered with server '' use this stand-in: once listening (port 0 gets a free
+        // one) it writes its own host:port there.
+        app.Lifetime.ApplicationStarted.Register(() =>
+        {
+            using var c = new SqliteConnection(conn);
+            c.Open();
+            new Req("", c).Execute("UPDATE customers SET server = @p0 WHERE server = ''", new Uri(app.Urls.First()).Authority);
+        });
         return app;
     }
 
