@@ -31,9 +31,11 @@ public static class Server
         using (var c = new SqliteConnection(conn))
         {
             c.Open();
+            using var tx = c.BeginTransaction();
             using var cmd = c.CreateCommand();
             cmd.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql"));
             cmd.ExecuteNonQuery();
+            tx.Commit();
         }
 
         var builder = WebApplication.CreateSlimBuilder();

@@ -23,6 +23,7 @@ namespace PhoneHost
     public sealed class Platform : IPlatformServices, IDisposable
     {
         public static readonly Rectangle ScreenBounds = new Rectangle(0, 0, 360, 640);
+        public static string Locale = "en-GB";
         public readonly MainThread Ui = new MainThread();
         public readonly string DataDir;
         /// <summary>Open alerts, action sheets, prompts, camera and permission requests, oldest first.</summary>
@@ -41,6 +42,9 @@ namespace PhoneHost
         {
             DataDir = Path.GetFullPath(dataDir);
             Directory.CreateDirectory(DataDir);
+            // The phone's locale: a UK phone (the app parses its dd/MM/yy dates with the device culture).
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(Locale);
             Ui.Bind();
             Device.PlatformServices = this;
             Device.Info = new PhoneInfo();

@@ -106,13 +106,16 @@ namespace HomeCareLogger.Tests
             ExpectAlert("Send Failure", "Record will be saved. When you have a reliable signal press 'Send stored data' on the home page");
             Assert.Empty(Db("SELECT * FROM assessment_records WHERE assessment_id = 31"));
             SetServer(Server);
-            Tab("Home");
-            Pump();
-            Assert.True(Shows("1 Clocked Visits Held"));
+            Tap("Back");
+            Tap("Back");
+            Tap("Back");
+            LogOut(sync: false);
+            Assert.True(Button("Send Now").IsEnabled);
             Tap("Send Now");
             Pump();
+            ExpectAlert("Success", "All your clocked visits have been uploaded successfully to your rota.");
             Assert.Equal("Good", Db("SELECT score FROM assessment_record_items WHERE client_id = 101 AND assessment_id = 31")[0][0]);
-            Assert.True(Shows("0 Clocked Visits Held"));
+            Assert.False(Button("Send Now").IsEnabled);
         }
 
         [Fact]

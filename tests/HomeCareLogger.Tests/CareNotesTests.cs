@@ -14,7 +14,7 @@ namespace HomeCareLogger.Tests
             LogInAs("John Carer", "Carer2024!");
             Tap("My Rota");
             Pump();
-            Tap(Find<TapLabel>(l => l.Text == "09:00 - 09:30"));
+            Tap(Find<Label>(l => l.Text == "09:00 - 09:30" && PhoneHost.Screen.Recognizer(l, 1) != null));
             Pump();
             Assert.IsType<shiftinfo>(Screen);
         }

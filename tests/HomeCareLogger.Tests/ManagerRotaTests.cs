@@ -165,7 +165,9 @@ namespace HomeCareLogger.Tests
             Assert.True(Shows("Manual Entry of Mary Smith 09:00 - 09:30"));
             Assert.True(Shows("John Carer"));
             Tap("Back");
-            Assert.True(Shows("Carer Day"));
+            Tap(Find<Button>(b => b.Text == "Refresh"));
+            Updates(() => Tap("Refresh"));
+            Assert.Equal("Exceptions: 7", Exceptions);
         }
 
         [Fact]
@@ -287,7 +289,7 @@ namespace HomeCareLogger.Tests
             Answer("Add one off call");
             WaitUntil(() => Screen is noncontractcall);
             Input(() => All<TimePicker>()[1].Time = new TimeSpan(18, 30, 0));
-            Type(Find<Editor>(), "Shopping");
+            Type(Find<Entry>(), "Shopping");
             Updates(() => Tap("Save"));
             RotaException call = Tags(DayCell(Today.AddDays(1), Slot(18, 15), l => true)).Single();
             Assert.StartsWith("Shopping\r\nCarer Leaving: Not required", call.notes);

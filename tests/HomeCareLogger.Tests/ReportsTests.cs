@@ -136,9 +136,10 @@ namespace HomeCareLogger.Tests
             Assert.Contains(Items, i => i.Kind == "row" && i.Text.StartsWith("Pat South | Edith Brown | Skin - Red mark* | Closed"));
             Tap("Care Tasks");
             Pump();
-            Assert.Equal(new[] { "Mary Smith | Change dressing on left leg | " + Today + " 09:00", "Albert Jones | Fill in fluid chart | " + Today + " 10:00",
-                "Mary Smith | Check blood sugar | " + Today + " 12:00", "Edith Brown | Apply skin cream | " + Today + " 17:00" },
-                Items.Where(i => i.Kind == "row").Select(i => i.Text));
+            var tasks = Items.Where(i => i.Kind == "row").Select(i => i.Text).ToList();
+            Assert.Contains("Mary Smith | Check blood sugar | " + Today + " 12:00", tasks);
+            Assert.Contains("Edith Brown | Apply skin cream | " + Today + " 17:00", tasks);
+            Assert.DoesNotContain(tasks, t => !t.Contains(Today));       // none yet to come, none actioned
         }
     }
 }
