@@ -22,11 +22,13 @@ namespace Plugin.Geolocator
         /// <summary>Set by the phone host (`gps LAT LON`); null while the phone has no fix.</summary>
         public static Position Current;
 
-        public Task<Position> GetPositionAsync(TimeSpan? timeout = null, CancellationToken? token = null, bool includeHeading = false)
+        public async Task<Position> GetPositionAsync(TimeSpan? timeout = null, CancellationToken? token = null, bool includeHeading = false)
         {
+            // A fix always comes back later than the call, as on a phone.
+            await Task.Yield();
             if (Current == null)
                 throw new TaskCanceledException("No location fix");
-            return Task.FromResult(Current);
+            return Current;
         }
     }
 }

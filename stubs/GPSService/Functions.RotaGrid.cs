@@ -71,17 +71,17 @@ public static partial class Functions
     public static string MultiAllocateDateClientEmployeeFromTo(Req r) =>
         RotaAllocateOne(r, RotaDayOf(r.Dec("date")), r.DecInt("at") * 15);
 
-    /// <summary>Fills the slot on each day offset of the list, where it occurs and the carer is free.</summary>
+    /// <summary>Fills the slot on each day offset of the list, where it occurs, is short and the carer is free.</summary>
     public static string MultiAllocateAllClientEmployeeFromTo(Req r)
     {
         DateTime from = RotaDate(r.Dec("from"));
         foreach (string d in r.Dec("days").Split(',', StringSplitOptions.RemoveEmptyEntries))
             if (int.TryParse(d, out int offset))
-                RotaAllocate(r, r.DecInt("id"), r.DecInt("emp"), from.AddDays(offset).ToString("yyyy-MM-dd"), r.DecInt("at") * 15);
+                RotaAllocate(r, r.DecInt("id"), r.DecInt("emp"), from.AddDays(offset).ToString("yyyy-MM-dd"), r.DecInt("at") * 15, true);
         return RotaReply(r);
     }
 
-    /// <summary>Fills each "offset:slot" of the list at the slot's own start; slot 0 is skipped.</summary>
+    /// <summary>Fills each "offset:slot" of the list at the slot's own start; slot 0 and staffed slots are skipped.</summary>
     public static string MultiAllocateSelectedClientEmployeeFromTo(Req r)
     {
         DateTime from = RotaDate(r.Dec("from"));
@@ -89,16 +89,16 @@ public static partial class Functions
         {
             string[] p = d.Split(':');
             if (p.Length == 2 && int.TryParse(p[0], out int offset) && int.TryParse(p[1], out int slot) && slot > 0)
-                RotaAllocate(r, slot, r.DecInt("emp"), from.AddDays(offset).ToString("yyyy-MM-dd"), -1);
+                RotaAllocate(r, slot, r.DecInt("emp"), from.AddDays(offset).ToString("yyyy-MM-dd"), -1, true);
         }
         return RotaReply(r);
     }
 
-    /// <summary>Fills the slot on every date fromstart..toend (may reach past the range shown).</summary>
+    /// <summary>Fills the slot on every date fromstart..toend that is short (may reach past the range shown).</summary>
     public static string MultiAllocateAllWithEndClientEmployeeFromToEx(Req r)
     {
         for (DateTime d = RotaDate(r.Dec("fromstart")); d <= RotaDate(r.Dec("toend")); d = d.AddDays(1))
-            RotaAllocate(r, r.DecInt("id"), r.DecInt("emp"), d.ToString("yyyy-MM-dd"), r.DecInt("at") * 15);
+            RotaAllocate(r, r.DecInt("id"), r.DecInt("emp"), d.ToString("yyyy-MM-dd"), r.DecInt("at") * 15, true);
         return RotaReply(r);
     }
 
@@ -164,19 +164,22 @@ public static partial class Functions
 
     static string RotaAllocateOne(Req r, string day, int start)
     {
-        string refused = RotaAllocate(r, r.DecInt("id"), r.DecInt("emp"), day, start);
+        string refused = RotaAllocate(r, r.DecInt("id"), r.DecInt("emp"), day, start, false);
         return refused != null ? RotaMessage(refused) : RotaReply(r);
     }
 
     /// <summary>Gives the carer contract slot `slot` on `day` at minute `start` (-1: the slot's own
-    /// start), for the slot's length and that of its next segment. Returns why not, or null when done.</summary>
-    static string RotaAllocate(Req r, int slot, int emp, string day, int start)
+    /// start), for the slot's length and that of its next segment; the bulk allocations skip a day
+    /// already staffed. Returns why not, or null when done.</summary>
+    static string RotaAllocate(Req r, int slot, int emp, string day, int start, bool bulk)
     {
-        List<string[]> s = r.Query(@"SELECT s.client_id, s.start_min, s.duration + COALESCE(n.duration, 0), s.group_id FROM contract_slots s
+        List<string[]> s = r.Query(@"SELECT s.client_id, s.start_min, s.duration + COALESCE(n.duration, 0), s.group_id, s.required FROM contract_slots s
             LEFT JOIN contract_slots n ON n.id = s.next_segment AND s.next_segment > 0 WHERE s.id = @p0 AND s.active_from <= @p1", slot, day);
         if (s.Count == 0) return "The contract does not run on " + day;
         if (r.Scalar("SELECT count(*) FROM rota_entries WHERE contract_id = @p0 AND day = @p1 AND employee_id = @p2", slot, day, emp) != "0")
             return "The carer already covers this call";
+        if (bulk && int.Parse(r.Scalar("SELECT count(*) FROM rota_entries WHERE contract_id = @p0 AND day = @p1", slot, day)) >= int.Parse(s[0][4]))
+            return "The call is already staffed";
         if (start < 0) start = int.Parse(s[0][1]);
         int length = int.Parse(s[0][2]);
         string clash = RotaClash(r, emp, day, start, length, 0);

@@ -71,7 +71,7 @@ namespace HomeCareLogger.Tests
             Tap("Back");
             Tap("Back");
             LogOut(sync: false);
-            Sql("UPDATE set_pda SET value = 1 WHERE set_id = 1 AND name = 'Body Map'");
+            Db("UPDATE set_pda SET value = 1 WHERE set_id = 1 AND name = 'Body Map'");
             LogInAs();
             OpenCarePage();
             Tap("Body Map");

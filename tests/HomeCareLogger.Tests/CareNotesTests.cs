@@ -85,7 +85,7 @@ namespace HomeCareLogger.Tests
         public void PasswordRecheck_WrongRefused_RightSaves()
         {
             Start();
-            Sql("UPDATE service SET customer = 'CysaVik'");
+            Db("UPDATE service SET customer = 'CysaVik'");
             OpenVisit();
             OpenEvaluation("Personal Care");
             Tap(ImageButton("SaveButton2.png"));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -15,9 +14,6 @@ namespace HomeCareLogger.Tests
     /// <summary>A phone test that logs in as a seeded user and reads the server's database.</summary>
     public abstract class UserTest : PhoneTest
     {
-        /// <summary>The app is written for a UK phone: it parses its dd/MM/yy visit dates in the phone's culture.</summary>
-        protected UserTest() => CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
-
         protected void LogIn(string user, string password)
         {
             Tap("Login");

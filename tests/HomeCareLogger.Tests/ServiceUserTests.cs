@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using HomeCareLogger.Tests.Harness;
 using HomeCareLogger.Views;
-using Microsoft.Data.Sqlite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -12,14 +11,6 @@ namespace HomeCareLogger.Tests
     /// users, body map, assessments).</summary>
     public abstract class CareWorkTest : UserTest
     {
-        /// <summary>Runs SQL that changes the server stand-in's database (e.g. a permission).</summary>
-        protected void Sql(string sql, params object[] args)
-        {
-            using var c = new SqliteConnection("Data Source=" + System.IO.Path.Combine(DataDir, "..", "gpsservice.db") + ";Pooling=False");
-            c.Open();
-            new GPSService.Req("", c).Execute(sql, args);
-        }
-
         /// <summary>Starts the phone if need be, then Home → Login as the seeded manager (or another user) → main.</summary>
         protected void LogInAs(string user = "Manager", string password = "Manager2024!")
         {
@@ -95,7 +86,7 @@ namespace HomeCareLogger.Tests
             Tap("Back");
 
             LogOut(sync: true);
-            Sql("DELETE FROM client_notes");
+            Db("DELETE FROM client_notes");
             LogInOffline();
             Tap("Service Users");
             Pump();
@@ -139,7 +130,7 @@ namespace HomeCareLogger.Tests
             Tap("Back");
             Tap("Back");
             LogOut(sync: true);
-            Sql("DELETE FROM contract_slots");
+            Db("DELETE FROM contract_slots");
             LogInOffline();
             Tap("Service Users");
             Pump();
@@ -212,7 +203,7 @@ namespace HomeCareLogger.Tests
             Tap("Back");
             Tap("Back");
             LogOut(sync: false);
-            Sql("UPDATE set_pda SET value = 1 WHERE set_id = 1 AND name = 'Social Care'");
+            Db("UPDATE set_pda SET value = 1 WHERE set_id = 1 AND name = 'Social Care'");
             LogInAs();
             OpenCarePage();
             Tap("Life Story");
@@ -226,7 +217,7 @@ namespace HomeCareLogger.Tests
         public void CarePage_ButtonsFollowPermissions()
         {
             Start();
-            Sql("UPDATE set_pda SET value = CASE name WHEN 'Evaluations' THEN 1 WHEN 'Social Care' THEN 0 WHEN 'Body Map' THEN 0 " +
+            Db("UPDATE set_pda SET value = CASE name WHEN 'Evaluations' THEN 1 WHEN 'Social Care' THEN 0 WHEN 'Body Map' THEN 0 " +
                 "WHEN 'Risk Assessments' THEN 0 ELSE value END WHERE set_id = 1");
             LogInAs();
             OpenCarePage();
@@ -239,7 +230,7 @@ namespace HomeCareLogger.Tests
             Tap("Back");
             Tap("Back");
             LogOut(sync: false);
-            Sql("UPDATE set_pda SET value = 0 WHERE set_id = 1 AND name IN ('Evaluations', 'Health Assessments')");
+            Db("UPDATE set_pda SET value = 0 WHERE set_id = 1 AND name IN ('Evaluations', 'Health Assessments')");
             LogInAs();
             OpenCarePage();
             Assert.False(Button("Reports (over period)").IsEnabled);
