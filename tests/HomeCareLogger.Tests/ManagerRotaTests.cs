@@ -27,9 +27,6 @@ namespace HomeCareLogger.Tests
             Type(Entry("Password"), password);
             Tap("Login");
             WaitUntil(() => Screen is main);
-            // The harness resets statics to null; in a new process these lists start empty.
-            rotaspread.absences ??= new List<string>();
-            rotaspread.payrates ??= new List<PayRate>();
         }
 
         /// <summary>Main → Modify Rota → Carer Day → Refresh.</summary>

@@ -25,8 +25,6 @@ namespace HomeCareLogger.Tests
             Tap("Modify Rota");
             Tap("Summary");
             WaitUntil(() => Screen is summaryrefresh);
-            // The harness resets statics to null; in a new process this list starts empty.
-            rotasummary.absences ??= new List<string>();
         }
 
         Picker Filter(int n) => All<Picker>()[n];

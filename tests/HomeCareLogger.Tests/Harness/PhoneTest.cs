@@ -69,16 +69,24 @@ namespace HomeCareLogger.Tests.Harness
             Pump();
         }
 
-        /// <summary>Static fields of the app's classes back to their first values ("" for strings), as in a new process.</summary>
+        /// <summary>Static fields of the app's classes back to their first values, as in a new process:
+        /// strings and values as first read, a fresh instance where a list or the like was made.</summary>
         static void ResetStatics()
         {
             Type waiter = typeof(Views.Waiter);
             waiter.GetField("m_bStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            foreach (Type t in typeof(App).Assembly.GetTypes().Where(t => !t.IsDefined(typeof(CompilerGeneratedAttribute))))
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsLiteral && !f.IsInitOnly && !(t == waiter && f.Name == "m_bRunning") && !f.IsDefined(typeof(CompilerGeneratedAttribute)))
-                        f.SetValue(null, f.FieldType == typeof(string) ? "" : f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            if (s_first == null)
+            {
+                s_first = new Dictionary<FieldInfo, object>();
+                foreach (Type t in typeof(App).Assembly.GetTypes().Where(t => !t.IsDefined(typeof(CompilerGeneratedAttribute)) && !t.ContainsGenericParameters))
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsInitOnly && !(t == waiter && f.Name == "m_bRunning") && !f.IsDefined(typeof(CompilerGeneratedAttribute)))
+                            s_first[f] = f.GetValue(null);
+            }
+            foreach (var (f, first) in s_first)
+                f.SetValue(null, first == null || first is string || f.FieldType.IsValueType ? first : Activator.CreateInstance(first.GetType()));
         }
+        static Dictionary<FieldInfo, object> s_first;
 
         // ---- the screen ----
         /// <summary>The top page: popup, modal, or the current tab's navigation top.</summary>
