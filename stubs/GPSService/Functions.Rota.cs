@@ -8,8 +8,8 @@ public static partial class Functions
     public static string AndroidRotaFromTo(Req r) =>
         Reply.Rows(r.Query(@"SELECT e.id, strftime('%d/%m/', e.day) || substr(e.day, 3, 2),
             printf('%02d:%02d', e.start_min / 60, e.start_min % 60), printf('%02d:%02d', e.end_min / 60, e.end_min % 60),
-            CASE WHEN e.pay_rate LIKE 'Cancelled%' THEN 'Cancelled' ELSE g.description END, c.name, c.DOC_ID, e.lock_call, e.pay_rate
-            FROM rota_entries e JOIN TEMPLATE_1005 c ON c.DOC_ID = e.client_id LEFT JOIN job_groups g ON g.id = e.group_id
+            CASE WHEN e.pay_rate LIKE 'Cancelled%' THEN 'Cancelled' ELSE IFNULL(g.description, e.type) END, IFNULL(c.name, ''), e.client_id, e.lock_call, e.pay_rate
+            FROM rota_entries e LEFT JOIN TEMPLATE_1005 c ON c.DOC_ID = e.client_id LEFT JOIN job_groups g ON g.id = e.group_id
             WHERE e.employee_id = @p0 AND e.day BETWEEN substr(@p1, 1, 10) AND substr(@p2, 1, 10)
             ORDER BY e.day, e.start_min", r.Raw("nID"), r.Raw("from"), r.Raw("to")));
 

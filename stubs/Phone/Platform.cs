@@ -208,7 +208,7 @@ namespace PhoneHost
             Changed?.Invoke();
         }
 
-        IEnumerable<Page> VisibleChain()
+        public IEnumerable<Page> VisibleChain()
         {
             if (App?.MainPage == null) yield break;
             IReadOnlyList<Page> modals = App.MainPage.Navigation.ModalStack;

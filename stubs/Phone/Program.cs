@@ -105,8 +105,9 @@ namespace PhoneHost
                 else if (cmd == "tab" && w.Length > 1)
                 {
                     string name = line.Substring(4).Trim();
-                    var tabs = s_phone.App.MainPage as TabbedPage;
-                    Page tab = tabs?.Children.FirstOrDefault(c => string.Equals(c.Title, name, StringComparison.OrdinalIgnoreCase));
+                    // The innermost tabbed page on screen that has a tab of that name.
+                    var tabs = s_phone.VisibleChain().OfType<TabbedPage>().LastOrDefault(t => t.Children.Any(c => string.Equals(Screen.TabName(c), name, StringComparison.OrdinalIgnoreCase)));
+                    Page tab = tabs?.Children.FirstOrDefault(c => string.Equals(Screen.TabName(c), name, StringComparison.OrdinalIgnoreCase));
                     if (tab == null) Console.WriteLine("no tab " + name);
                     else s_phone.Input(() => tabs.CurrentPage = tab);
                 }

@@ -163,6 +163,9 @@ namespace PhoneHost
             return views;
         }
 
+        /// <summary>A tab's title, or its page's name when it has none.</summary>
+        public static string TabName(Page tab) => string.IsNullOrEmpty(tab.Title) ? tab.GetType().Name : tab.Title;
+
         /// <summary>The screen as text: page title, tabs, numbered items, and the dialog waiting for an answer.</summary>
         public static string Render(Platform phone)
         {
@@ -170,8 +173,9 @@ namespace PhoneHost
             Page page = phone.TopPage;
             if (page == null) return "(no page)\n";
             sb.Append("== ").Append(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title).Append(" ==\n");
-            if (phone.App.MainPage is TabbedPage tabs && NavigationExtension.PopupStack.Count == 0 && tabs.Navigation.ModalStack.Count == 0)
-                sb.Append("tabs: ").Append(string.Join("  ", tabs.Children.Select(c => c == tabs.CurrentPage ? "<" + c.Title + ">" : c.Title))).Append('\n');
+            if (NavigationExtension.PopupStack.Count == 0)
+                foreach (TabbedPage tabs in phone.VisibleChain().OfType<TabbedPage>())
+                    sb.Append("tabs: ").Append(string.Join("  ", tabs.Children.Select(c => c == tabs.CurrentPage ? "<" + TabName(c) + ">" : TabName(c)))).Append('\n');
             foreach (ScreenItem item in Items(page)) sb.Append(item).Append('\n');
             if (phone.Dialogs.Count > 0)
                 sb.Append(">> ").Append(phone.Dialogs[0]).Append(phone.Dialogs.Count > 1 ? "  (+" + (phone.Dialogs.Count - 1) + " more)" : "").Append('\n');

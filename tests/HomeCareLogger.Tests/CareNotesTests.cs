@@ -60,6 +60,19 @@ namespace HomeCareLogger.Tests
         }
 
         [Fact]
+        public void VisitWithNoServiceUser_CareNotesAndFilter_AreUnassigned()
+        {
+            Start();
+            Db("UPDATE rota_entries SET client_id = 0 WHERE id = 9001");
+            OpenVisit();
+            Tap("Care Notes");
+            ExpectAlert("Unassigned", "This selection only works for a shift where a service user is selected");
+            Tap("Care Filter");
+            ExpectAlert("Unassigned", "This selection only works for a shift where a service user is selected");
+            Assert.IsType<shiftinfo>(Screen);
+        }
+
+        [Fact]
         public void AlarmedAnswers_WarnAndAskForANote_SaveWithComments_SendsThem()
         {
             OpenVisit();
