@@ -134,7 +134,8 @@ namespace PhoneHost
                         Visit(child, items, all, inRow || Taps(layout) != "");
                     return;
                 case Image img:
-                    if (Taps(img) != "") Add("image", (img.Source as FileImageSource)?.File + Taps(img));
+                    // A tappable image's colour is all the body map shows of an area's state.
+                    if (Taps(img) != "") Add("image", (img.Source as FileImageSource)?.File + (img.BackgroundColor == Color.Default ? "" : " " + img.BackgroundColor.ToHex()) + Taps(img));
                     return;
                 case View other:
                     if (Taps(other) != "") Add("tap", other.GetType().Name + Taps(other));
