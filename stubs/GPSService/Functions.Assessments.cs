@@ -1,3 +1,4 @@
+// Part of the office-server stand-in (see Program.cs): server functions the app calls.
 namespace GPSService;
 
 /// <summary>Risk and health assessments (protocol.md §8).</summary>

@@ -1,3 +1,4 @@
+// Part of the office-server stand-in (see Program.cs): server functions the app calls.
 namespace GPSService;
 
 /// <summary>The body map: regions, observations and their comments (protocol.md §7).</summary>

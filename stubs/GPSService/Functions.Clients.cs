@@ -1,3 +1,4 @@
+// Part of the office-server stand-in (see Program.cs): server functions the app calls.
 using System.Text.RegularExpressions;
 
 namespace GPSService;

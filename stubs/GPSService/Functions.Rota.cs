@@ -1,3 +1,4 @@
+// Part of the office-server stand-in (see Program.cs): server functions the app calls.
 namespace GPSService;
 
 /// <summary>My Rota, a visit's notes and its daily tasks (protocol.md §3).</summary>
