@@ -1,5 +1,4 @@
 // Part of the office-server stand-in (see Program.cs): server functions the app calls.
-using System.Text.RegularExpressions;
 
 namespace GPSService;
 
@@ -10,11 +9,8 @@ public static partial class Functions
     /// <summary>The service users of the quoted areas ('North','South' or '','North'), name:::id, by name.</summary>
     public static string AndroidDataInArea(Req r)
     {
-        var areas = Regex.Matches(r.Raw("szAreas"), "'([^']*)'").Select(m => m.Groups[1].Value).Where(a => a != "").ToList();
-        var rows = new List<string[]>();
-        foreach (string area in areas)
-            rows.AddRange(r.Query("SELECT name, DOC_ID FROM TEMPLATE_1005 WHERE area = @p0", area));
-        return Reply.Rows(rows.OrderBy(c => c[0]).ThenBy(c => c[1]));
+        return Reply.Rows(r.Query("SELECT name, DOC_ID FROM TEMPLATE_1005 WHERE area IN (SELECT value FROM json_each(@p0)) ORDER BY name, DOC_ID",
+            AreaList(r.Raw("szAreas"))));
     }
 
     /// <summary>General notes, one line a row: the service user's details and contact, then the notes

@@ -1,19 +1,12 @@
 // Part of the office-server stand-in (see Program.cs): server functions the app calls.
 using System.Security;
 using System.Text;
-using System.Text.Json;
-using System.Text.RegularExpressions;
 
 namespace GPSService;
 
 /// <summary>Reports, call log and alarms (protocol.md §10).</summary>
 public static partial class Functions
 {
-    /// <summary>The area names of a quoted list such as 'North','South' or '','North', as a JSON array
-    /// for "IN (SELECT value FROM json_each(@p0))".</summary>
-    static string ReportAreas(string list) =>
-        JsonSerializer.Serialize(Regex.Matches(list, "'([^']*)'").Select(m => m.Groups[1].Value).Where(a => a != ""));
-
     /// <summary>An XHTML fragment of tables, as reportpage and calllogreportpage render it: root &lt;body&gt;,
     /// the first row of each table bold.</summary>
     static string ReportBody(params (string[] head, List<string[]> rows)[] tables)
@@ -44,7 +37,7 @@ public static partial class Functions
     /// totalled per carer and client, then listed.</summary>
     public static string ClientVCarer(Req r)
     {
-        object[] args = { ReportAreas(r.Dec("area")), r.Dec("from"), r.Dec("to") };
+        object[] args = { AreaList(r.Dec("area")), r.Dec("from"), r.Dec("to") };
         List<string[]> totals = r.Query(@"SELECT e.name, c.name, count(*), printf('%.2f', sum(" + ReportMinutes + ") / 60.0) " + ReportVisits +
             " GROUP BY e.id, c.DOC_ID ORDER BY e.name, c.name", args);
         List<string[]> visits = r.Query(@"SELECT strftime('%d/%m/%Y', r.day), printf('%02d:%02d', r.start_min / 60, r.start_min % 60),
@@ -57,7 +50,7 @@ public static partial class Functions
     /// <summary>The staff of the areas: name:::id.</summary>
     public static string AndroidStaffDataInArea(Req r) =>
         Reply.Rows(r.Query("SELECT name, id FROM employees WHERE active = 1 AND area IN (SELECT value FROM json_each(@p0)) ORDER BY name",
-            ReportAreas(r.Raw("szAreas"))));
+            AreaList(r.Raw("szAreas"))));
 
     /// <summary>Stores one call-log entry.</summary>
     public static string MultiInsertCallLog(Req r)
@@ -80,7 +73,7 @@ public static partial class Functions
             FROM call_log l JOIN TEMPLATE_1005 c ON c.DOC_ID = l.client_id
             WHERE c.area IN (SELECT value FROM json_each(@p0)) AND l.occurred BETWEEN @p1 AND @p2
             AND (@p3 = 0 OR l.staff_id = @p3) AND (@p4 = 0 OR l.client_id = @p4) ORDER BY l.occurred",
-            ReportAreas(r.Dec("area")), r.Dec("from"), r.Dec("to"), emp, client);
+            AreaList(r.Dec("area")), r.Dec("from"), r.Dec("to"), emp, client);
         return Reply.Enc(ReportBody((new[] { "Occurred", "Logged", "Client", "Staff", "Type", "Actioned", "Note", "User" }, rows)));
     }
 
@@ -94,12 +87,12 @@ public static partial class Functions
               UNION ALL SELECT n.staff, c.name, i.description || ' - ' || i.answer, 'Open', i.note, n.note_time, n.entry_time
                 FROM care_note_answers i JOIN care_notes n ON n.id = i.note_id JOIN TEMPLATE_1005 c ON c.DOC_ID = n.client_id
                 WHERE i.answer LIKE '%*' AND c.area IN (SELECT value FROM json_each(@p0)))
-            ORDER BY f DESC", ReportAreas(r.Raw("szAreas"))));
+            ORDER BY f DESC", AreaList(r.Raw("szAreas"))));
 
     /// <summary>The outstanding care-task alarms due by today for clients in the areas: client, task, at.</summary>
     public static string AndroidTaskAlarmsWithArea(Req r) =>
         Reply.Rows(r.Query(@"SELECT c.name, t.description, strftime('%d/%m/%Y ', a.due) || t.time
             FROM task_alarms a JOIN care_tasks t ON t.id = a.care_task_id JOIN TEMPLATE_1005 c ON c.DOC_ID = t.client_id
             WHERE a.status = 'outstanding' AND a.due <= date('now', 'localtime') AND c.area IN (SELECT value FROM json_each(@p0))
-            ORDER BY a.due, t.time, c.name", ReportAreas(r.Raw("szAreas"))));
+            ORDER BY a.due, t.time, c.name", AreaList(r.Raw("szAreas"))));
 }

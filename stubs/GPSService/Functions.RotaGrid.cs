@@ -18,7 +18,7 @@ public static partial class Functions
     /// job-function groups of the areas, named exactly as the rota names them.</summary>
     public static string MultiRates(Req r)
     {
-        string areas = RotaAreas(r.Dec("area"));
+        string areas = AreaList(r.Dec("area"));
         var rota = new XElement("ROTA");
         foreach (string[] p in r.Query("SELECT id, description FROM pay_rates ORDER BY id"))
             rota.Add(RotaItem("PAYRATE", p[0], p[1]));
@@ -224,7 +224,7 @@ public static partial class Functions
     /// given as two halves, the second on the slot's next segment.</summary>
     static string RotaDocument(Req r, DateTime from, DateTime to, string areaList)
     {
-        string areas = RotaAreas(areaList), d0 = from.ToString("yyyy-MM-dd"), d1 = to.ToString("yyyy-MM-dd");
+        string areas = AreaList(areaList), d0 = from.ToString("yyyy-MM-dd"), d1 = to.ToString("yyyy-MM-dd");
         var rota = new XElement("ROTA");
         foreach (string[] a in r.Query("SELECT description FROM absence_types ORDER BY description"))
             rota.Add(new XElement("ABSENCE", new XAttribute("DESCRIPTION", a[0])));
@@ -341,9 +341,6 @@ public static partial class Functions
 
     // ---- value formats ----
 
-    /// <summary>The area names of a quoted list such as 'North','South', as a JSON array.</summary>
-    static string RotaAreas(string list) =>
-        System.Text.Json.JsonSerializer.Serialize(Regex.Matches(list, "'([^']*)'").Select(m => m.Groups[1].Value).Where(a => a != ""));
 
     /// <summary>The date of a "yyyy-MM-dd…" value (today when it has none).</summary>
     static DateTime RotaDate(string value) =>

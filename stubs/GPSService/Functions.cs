@@ -7,4 +7,8 @@ namespace GPSService;
 /// </summary>
 public static partial class Functions
 {
+    /// <summary>The area names of a quoted list such as 'North','South' or '','North', as a JSON array
+    /// for "IN (SELECT value FROM json_each(@p0))".</summary>
+    static string AreaList(string list) =>
+        System.Text.Json.JsonSerializer.Serialize(System.Text.RegularExpressions.Regex.Matches(list, "'([^']*)'").Select(m => m.Groups[1].Value).Where(a => a != ""));
 }

@@ -13,7 +13,7 @@ namespace HomeCareLogger.Tests
     /// Albert's morning call short by one (10:00), Mary's lunch over-allocated (12:00, John and Jane),
     /// Jane's extra visit to Albert (14:00), cancelled tea calls (16:00), Pat excluded from Edith
     /// (17:00), and Jane's night sits 22:00-08:00.</summary>
-    public class ManagerRotaTests : PhoneTest
+    public class ManagerRotaTests : UserTest
     {
         static readonly DateTime Today = DateTime.Today;
 
@@ -22,10 +22,7 @@ namespace HomeCareLogger.Tests
         void Login(string user = "Manager", string password = "Manager2024!")
         {
             Start();
-            Tap("Login");
-            Type(Entry(0), user);
-            Type(Entry("Password"), password);
-            Tap("Login");
+            LogIn(user, password);
             WaitUntil(() => Screen is main);
         }
 

@@ -9,7 +9,7 @@ namespace HomeCareLogger.Tests
 {
     /// <summary>Jobs 26-29 as the seeded manager: the Carer v Client report, the call log and its report,
     /// alarms and care tasks.</summary>
-    public class ReportsTests : PhoneTest
+    public class ReportsTests : UserTest
     {
         static readonly string Today = DateTime.Today.ToString("dd/MM/yyyy");
         static readonly string Yesterday = DateTime.Today.AddDays(-1).ToString("dd/MM/yyyy");
@@ -17,11 +17,7 @@ namespace HomeCareLogger.Tests
         void LogIn()
         {
             Start();
-            Tap("Login");
-            Type(Find<Entry>(e => e.Placeholder != "Password"), "Manager");
-            Type(Entry("Password"), "Manager2024!");
-            Tap("Login");
-            Pump();
+            LogIn("Manager", "Manager2024!");
             Assert.IsType<main>(Screen);
         }
 

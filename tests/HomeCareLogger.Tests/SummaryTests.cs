@@ -9,7 +9,7 @@ using Xunit;
 namespace HomeCareLogger.Tests
 {
     /// <summary>Issue 10, the rota summary (rotasummary, summaryrefresh, summaryitems, summaryiteminfo).</summary>
-    public class SummaryTests : PhoneTest
+    public class SummaryTests : UserTest
     {
         static readonly DateTime Today = DateTime.Today;
 
@@ -17,10 +17,7 @@ namespace HomeCareLogger.Tests
         void OpenSummary()
         {
             Start();
-            Tap("Login");
-            Type(Entry(0), "Manager");
-            Type(Entry("Password"), "Manager2024!");
-            Tap("Login");
+            LogIn("Manager", "Manager2024!");
             WaitUntil(() => Screen is main);
             Tap("Modify Rota");
             Tap("Summary");
