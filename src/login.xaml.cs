@@ -506,6 +506,7 @@ namespace HomeCareLogger.Views
             if ((App.mp.selectedAreas.Count == 0) || !bYes)
             {
                 string szNewAreas = ";;;";
+                App.mp.selectedAreas.Clear();
                 for (int i = 0; i < App.szAreaRows.Count; ++i)
                 {
                     App.mp.selectedAreas.Add(App.szAreaRows[i]);

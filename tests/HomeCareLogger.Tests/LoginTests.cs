@@ -170,6 +170,19 @@ namespace HomeCareLogger.Tests
         }
 
         [Fact]
+        public void LogIn_NoPermittedArea_DropsLastUsersAreas()
+        {
+            Start();
+            LogIn("manager", "Manager2024!");
+            Tap("Log Out");
+            Answer("No");
+            LogIn("visitor", "Visitor2024");
+            Tap("Service Users");
+            Pump();
+            Assert.Empty(Find<Picker>().Items);
+        }
+
+        [Fact]
         public void Inactivity_NextActionReturnsHome()
         {
             Start(properties: new Dictionary<string, object> { ["TimeOut"] = "1" });
