@@ -56,7 +56,7 @@ namespace HomeCareLogger.Views
 
 			string szDecrypted = App.mp.Decrypt(dbPassword);
 
-			if (txtPassword.Length > 8 && txtPassword.Length <= szDecrypted.Length && txtPassword == szDecrypted.Substring(0, txtPassword.Length))
+			if (txtPassword.Length > 8 && txtPassword.Length <= szDecrypted.Length && txtPassword == szDecrypted.TrimEnd('\0'))
 			{
 				return true;
 			}

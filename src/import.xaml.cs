@@ -61,6 +61,7 @@ namespace HomeCareLogger.Views
         public bool HandleFail()
         {
             DisplayAlert("Communications Problem", "Customer server not found", "Close");
+            tbID.IsEnabled = true;
             return (true);
         }
 

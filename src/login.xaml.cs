@@ -69,7 +69,7 @@ namespace HomeCareLogger.Views
                 txtPassword = "";
             }
             string szDB = App.mp.Decrypt(dbPassword);
-            if ((txtPassword.Length > 8) && (txtPassword.Length <= szDB.Length) && (txtPassword == szDB.Substring(0, txtPassword.Length)))
+            if ((txtPassword.Length > 8) && (txtPassword.Length <= szDB.Length) && (txtPassword == szDB.TrimEnd('\0')))
             {
                 return true;
             }
@@ -152,6 +152,9 @@ namespace HomeCareLogger.Views
         public bool HandleFail(FailData fd)
         {
             DisplayAlert("Communications Problem", "Server not found", "Close");
+            tbName.IsEnabled = true;
+            tbPassword.IsEnabled = true;
+            btnLogin.IsEnabled = true;
             return true;
         }
 

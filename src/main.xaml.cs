@@ -43,7 +43,7 @@ namespace HomeCareLogger.Views
 			{
 				btnCallLog.IsVisible = false;
 			}
-			else if (login.UserRows.Length > 0 && login.UserRows[0].Rota == 1)
+			if (login.UserRows.Length > 0 && login.UserRows[0].Rota == 1)
             {
 				m_bRead = true;
             }

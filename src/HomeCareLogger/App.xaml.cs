@@ -582,6 +582,8 @@ namespace HomeCareLogger
                                 Current.Properties[szID + "Time"] = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
                             }
                         }
+                        reader.Dispose();
+                        response.Dispose();
 
                         if (pg != null)
                             await pg.Navigation.PopAllPopupAsync(true);

@@ -106,6 +106,8 @@ namespace HomeCareLogger.Tests
             Type(Entry("Password"), "wrong");
             Tap(ImageButton("SaveButton2.png"));
             Assert.True(Shows("Password Incorrect"));
+            Type(Entry("Password"), "Carer2024");
+            Tap(ImageButton("SaveButton2.png"));
             Assert.Equal("2", Db("SELECT COUNT(*) FROM care_notes")[0][0]);
             Type(Entry("Password"), "Carer2024!");
             Tap(ImageButton("SaveButton2.png"));

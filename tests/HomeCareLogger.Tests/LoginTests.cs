@@ -64,13 +64,17 @@ namespace HomeCareLogger.Tests
             }
         }
 
-        /// <summary>Both password forms: the encrypted one (over 8 characters, so a matching 8-character
+        /// <summary>Both password forms: the encrypted one (over 8 characters and matched in full, so a
         /// prefix is refused) and the legacy sum.</summary>
         [Fact]
         public void LogIn_WrongPasswordRefused_MenuFollowsPermissions()
         {
             Start();
             LogIn("john carer", "Carer202");
+            ExpectAlert("Password Authority", "Either your username or password has not been recognised - Please check your details are correct and try again");
+            Type(Entry("Password"), "Carer2024");
+            Tap("Login");
+            Pump();
             ExpectAlert("Password Authority", "Either your username or password has not been recognised - Please check your details are correct and try again");
             Type(Entry("Password"), "Carer2024!");
             Tap("Login");
@@ -90,6 +94,14 @@ namespace HomeCareLogger.Tests
             LogIn("visitor", "Visitor2024");
             Assert.IsType<main>(Screen);
             Assert.Equal(new[] { "Areas", "My Rota", "Service Users", "Log Out" }, All<Button>().Select(b => b.Text));
+
+            Db("UPDATE set_pda SET value = 0 WHERE set_id = 2 AND name = 'Messages'");
+            Tap("Log Out");
+            Answer("No");
+            LogIn("john carer", "Carer2024!");
+            Assert.DoesNotContain("Call Log", All<Button>().Select(b => b.Text));
+            Tap("Modify Rota");
+            Assert.True(ReadOnly(Screen));
         }
 
         void LogOut()
@@ -144,6 +156,20 @@ namespace HomeCareLogger.Tests
             Pump();
             Assert.IsType<main>(Screen);
             Assert.Equal(2, App.mp.m_nLoginID);
+        }
+
+        [Fact]
+        public void LogIn_ServerDown_CanTryAgain()
+        {
+            Start();
+            SetServer("127.0.0.1:9");
+            LogIn("john carer", "Carer2024!");
+            ExpectAlert("Communications Problem", "Server not found");
+            Assert.True(Entry(0).IsEnabled && Entry("Password").IsEnabled && Button("Login").IsEnabled);
+            SetServer(Server);
+            Tap("Login");
+            Pump();
+            Assert.IsType<main>(Screen);
         }
 
         [Fact]
