@@ -20,7 +20,7 @@ namespace HomeCareLogger.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class actionselect : ContentPage
     {
-        string m_ok = "", m_cancel = "",    m_out         = "";
+        string m_ok = "", m_cancel = "",    m_out         = null;
         public actionselect()
         {
             InitializeComponent();
@@ -139,9 +139,9 @@ namespace HomeCareLogger.Views
 
             return Task.Run(() =>
             {
-                // Poll on a thread-pool thread every 200 ms until a click handler sets m_out, so
-                // the UI thread stays free to run those handlers.
-                while (asel.m_out == "")
+                // Poll on a thread-pool thread every 200 ms until a click handler or the back
+                // button sets m_out, so the UI thread stays free to run those handlers.
+                while (asel.m_out == null)
                 {
                     Task.Delay(TimeSpan.FromMilliseconds(200)).Wait();
                 }
@@ -174,6 +174,13 @@ namespace HomeCareLogger.Views
             m_out = m_cancel;
             Navigation.PopAsync();
 
+        }
+
+        // The back button answers as the cancel footer does.
+        protected override bool OnBackButtonPressed()
+        {
+            Cancel_Tapped(this, EventArgs.Empty);
+            return true;
         }
     }
 }

@@ -118,8 +118,8 @@ namespace HomeCareLogger.Views
                 }
             }
 
-            // The caller's task polls every 200 ms on a pool thread until Save or Cancel sets
-            // closed. It never completes if the page is left any other way.
+            // The caller's task polls every 200 ms on a pool thread until Save, Cancel or the
+            // back button sets closed.
             return Task.Run(() =>
             {
                 while (!pg.closed)
@@ -207,6 +207,13 @@ namespace HomeCareLogger.Views
             closed = true;
             Navigation.PopAsync();
 
+        }
+
+        // The back button leaves as Cancel does.
+        protected override bool OnBackButtonPressed()
+        {
+            Cancel_Tapped(this, EventArgs.Empty);
+            return true;
         }
     }
 }

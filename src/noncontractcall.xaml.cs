@@ -73,8 +73,8 @@ namespace HomeCareLogger.Views
 
 			parent.Navigation.PushAsync(asel);
 
-			// Completes only after Save or Cancel sets m_bOut; it polls every 200 ms on a pool
-			// thread and always yields an empty string.
+			// Completes only after Save, Cancel or the back button sets m_bOut; it polls every
+			// 200 ms on a pool thread and always yields an empty string.
 			return Task.Run<String>(() =>
 			{
 				while (!asel.m_bOut)
@@ -186,6 +186,13 @@ namespace HomeCareLogger.Views
 		{
 			Navigation.PopAsync();
 			m_bOut = true;
+		}
+
+		// The back button leaves as Cancel does.
+		protected override bool OnBackButtonPressed()
+		{
+			Cancel_Tapped(this, EventArgs.Empty);
+			return true;
 		}
 
 		/// <summary>

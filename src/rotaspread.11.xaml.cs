@@ -44,8 +44,8 @@ namespace HomeCareLogger.Views
 						else {
 							re.message = "Move the call at " + st1 + ":" + st1m.ToString("00") + " currently covered by " + rotaMove.szEmployee + " to " + ce.szEmployee + " at " + st2 + ":" + st2m.ToString("00");
 							re.button = "Yes";
-							// Anything other than "No", including a dismissed dialog, counts as
-							// confirmation.
+							// Anything other than "No" counts as confirmation; the back button
+							// answers "No".
 							if ((await actionselect.Show("Confirm", "No", "Yes", this, ler)) != "No") {
 								string szArea = "";
 								// Builds a quoted, comma-separated area list, such as

@@ -22,7 +22,7 @@ namespace HomeCareLogger.Views
         public DateTime m_en;
         /// <summary>
         /// Show creates a second page and waits on a worker thread, checking m_bLeave every 200 ms,
-        /// until Save or Cancel pops that page. The returned task yields the last day.
+        /// until Save, Cancel or the back button pops that page. The returned task yields the last day.
         /// </summary>
         public Task<DateTime> Show(DateTime st, DateTime en, Page parent, string btntext)
         {
@@ -68,12 +68,18 @@ namespace HomeCareLogger.Views
 
         private void Cancel_Tapped(object sender, EventArgs e)
         {
-            // Setting the last day to the first day makes a cancelled selection return a single
-            // day.
-            DateTo.Date = DateFrom.Date;
+            // Setting the last day before the first day makes a cancelled selection return an
+            // empty range, so the callers send nothing.
+            DateTo.Date = DateFrom.Date.AddDays(-1);
             m_bLeave = true;
             Navigation.PopAsync();
         }
 
+        // The back button leaves as Cancel does.
+        protected override bool OnBackButtonPressed()
+        {
+            Cancel_Tapped(this, EventArgs.Empty);
+            return true;
+        }
     }
 }

@@ -90,6 +90,16 @@ namespace HomeCareLogger.Tests
 
         string Exceptions => Label("Exceptions: ").Text;
 
+        /// <summary>The system back button on the open dialog: it pops, and the task its caller awaits
+        /// is released (the dialog's flag or result is set).</summary>
+        void BackOut(string field, object released)
+        {
+            Page dialog = Screen;
+            Back();
+            WaitUntil(() => Screen is rotaspread);
+            Assert.Equal(released, F(dialog, field));
+        }
+
         // ---- jobs ----
 
         [Fact]
@@ -206,9 +216,9 @@ namespace HomeCareLogger.Tests
         }
 
         /// <summary>Client / Carer (Mary, Jane): double tap Jane's 12:00 visit and take an action on it.</summary>
-        void VisitAction(string action)
+        void VisitAction(string action, bool open = true)
         {
-            ClientCarer("Mary", "Jane Helper");
+            if (open) ClientCarer("Mary", "Jane Helper");
             DoubleTap(DayCell(Today, Slot(12), l => Tags(l).Any(t => t.rotaid == 9201)));
             ChooseTag("Jane Helper");
             Answer(action);
@@ -233,6 +243,9 @@ namespace HomeCareLogger.Tests
         {
             VisitAction("Add Rota Message");
             WaitUntil(() => Screen is messageinput);
+            BackOut("closed", true);
+            VisitAction("Add Rota Message", false);
+            WaitUntil(() => Screen is messageinput);
             Type(Find<Editor>(), "Bring the key");
             Updates(() => Tap("Save"));
             Assert.StartsWith("Bring the key", JanesLunch().notes);
@@ -250,6 +263,18 @@ namespace HomeCareLogger.Tests
             ChooseTag("Tea call");
             Answer("Allocate calls of this contract type up to a selected end date");
             WaitUntil(() => Screen is selectenddate);
+            BackOut("m_bLeave", true);
+            DoubleTap(DayCell(Today.AddDays(1), Slot(16), teaCall));
+            ChooseTag("Tea call");
+            Answer("Allocate calls of this contract type up to a selected end date");
+            WaitUntil(() => Screen is selectenddate);
+            Tap("Cancel");
+            Pump();
+            Assert.Equal("Albert Jones (19)", Shortfall());
+            DoubleTap(DayCell(Today.AddDays(1), Slot(16), teaCall));
+            ChooseTag("Tea call");
+            Answer("Allocate calls of this contract type up to a selected end date");
+            WaitUntil(() => Screen is selectenddate);
             SetDate(All<DatePicker>()[1], Today.AddDays(2));
             Updates(() => Tap("Allocate"));
             Assert.Equal("Albert Jones (17)", Shortfall());
@@ -257,6 +282,8 @@ namespace HomeCareLogger.Tests
             DoubleTap(DayCell(Today.AddDays(3), Slot(16), teaCall));
             ChooseTag("Tea call");
             Answer("Allocate all displayed calls of this contract type");
+            DoubleTap(DayCell(Today.AddDays(3), Slot(16), l => true));
+            BackOut("m_out", "No");
             DoubleTap(DayCell(Today.AddDays(3), Slot(16), l => true));
             Updates(() => Tap("Yes"));
             Assert.Equal("Albert Jones (13)", Shortfall());
@@ -279,6 +306,10 @@ namespace HomeCareLogger.Tests
         public void EmptyCell_AddOneOffCall()
         {
             ClientCarer("Mary", "Jane Helper");
+            DoubleTap(DayCell(Today.AddDays(1), Slot(18), l => l.BackgroundColor == Color.White));
+            Answer("Add one off call");
+            WaitUntil(() => Screen is noncontractcall);
+            BackOut("m_bOut", true);
             DoubleTap(DayCell(Today.AddDays(1), Slot(18), l => l.BackgroundColor == Color.White));
             Answer("Add one off call");
             WaitUntil(() => Screen is noncontractcall);
