@@ -385,10 +385,10 @@ namespace HomeCareLogger.Views
                                     else if (result == "Cancel")
                                     {
                                         // The chosen cancel wording is sent as the action value.
-                                        // Pressing Close leaves it as whatever the action sheet
-                                        // returned for Close.
+                                        // Pressing Close leaves the call as it is.
                                         string[] cancelActions = { "Cancelled", "Cancelled (Chargeable)", "Cancelled (Payable and Chargeable)" };
                                         string result2 = await Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("Perform Action", "", "Close", cancelActions);
+                                        if (Array.IndexOf(cancelActions, result2) < 0) { i++; continue; }
 
                                         string szIds = result2;
 
@@ -739,6 +739,8 @@ namespace HomeCareLogger.Views
                                     {
                                         string[] cancelActions = { "Cancelled", "Cancelled (Chargeable)", "Cancelled (Payable and Chargeable)" };
                                         string result2 = await Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("Perform Action", "", "Close", cancelActions);
+                                        // Pressing Close leaves the call as it is.
+                                        if (Array.IndexOf(cancelActions, result2) < 0) { i++; continue; }
 
                                         string szIds = result2;
 

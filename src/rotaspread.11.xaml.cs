@@ -394,8 +394,10 @@ namespace HomeCareLogger.Views
 								else if (action == "Cancel")
 								{
 									// The chosen cancellation type is sent as the action text, so
-									// the server receives the exact option label.
+									// the server receives the exact option label. Closing the sheet
+									// without a type leaves the call as it is.
 									string action1 = await Application.Current.MainPage.DisplayActionSheet("Perform Action", "", "Close", new string[] { "Cancelled", "Cancelled (Chargeable)", "Cancelled (Payable and Chargeable)" });
+									if (action1 == null || !action1.StartsWith("Cancelled")) { nI++; continue; }
 									string szArea = "";
 									foreach (string s2 in App.mp.selectedAreas)
 									{

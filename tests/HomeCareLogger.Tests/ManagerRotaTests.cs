@@ -230,6 +230,10 @@ namespace HomeCareLogger.Tests
         public void Visit_Cancel_WithRotaMessage()
         {
             VisitAction("Cancel");
+            Answer("Close");
+            Pump();
+            Assert.IsType<rotaspread>(Screen);
+            VisitAction("Cancel", false);
             Answer("Cancelled (Chargeable)");
             WaitUntil(() => Screen is messageinput);
             Type(Find<Editor>(), "In hospital");
