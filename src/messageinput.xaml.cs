@@ -53,10 +53,15 @@ namespace HomeCareLogger.Views
             // shift rows stay hidden.
             int i = notes.IndexOf("\r\nCarer Leaving: ");
             int j = notes.IndexOf("\r\nCarer Arriving: ");
-            if (i != -1) //has shifts
+            if (i != -1 || j != -1) //has shifts
             {
-                pg.tbNotes.Text = notes.Substring(0, i);
-                if (j != -1)
+                pg.tbNotes.Text = notes.Substring(0, i != -1 ? i : j);
+                // Saving with the leaving carer not required writes the arriving line alone.
+                if (i == -1)
+                {
+                    pg.arrive = notes.Substring(j + 18);
+                }
+                else if (j != -1)
                 {
                     // 17 is the length of "\r\nCarer Leaving: " and 18 of "\r\nCarer Arriving: ",
                     // so the name runs from after the leaving marker up to the arriving marker.
@@ -166,9 +171,9 @@ namespace HomeCareLogger.Views
         private void Save_Tapped(object sender, EventArgs e)
         {
             m_out = tbNotes.Text;
-            // Pad holds the notes editor, so this is true whenever the editor is shown, even when
-            // the shift rows were hidden because the notes had no markers.
-            if (Pad.IsVisible)
+            // Pad1 holds the leaving row, which is hidden when the notes had no markers; then no
+            // carer lines are written.
+            if (Pad1.IsVisible)
             {
                 if (cbCarerOut.IsVisible)
                 {

@@ -95,9 +95,8 @@ namespace HomeCareLogger.Views
 			}
 			TimeSpan t1 = t2 - FromTime.Time;
 
-			// Compares the raw picker values, so an end of 00:00 with any later start is rejected
-			// here even though t2 was moved to 24:00.
-			if (ToTime.Time < FromTime.Time)
+			// Compares with t2, so an end of 00:00 counts as midnight at the end of the day.
+			if (t2 < FromTime.Time)
 			{
 				DisplayAlert("Shift Time", "End time must be greater than start time", "OK");
 				return;
@@ -132,7 +131,7 @@ namespace HomeCareLogger.Views
 				String newAt = DateFrom.Date.ToString("yyyy-MM-dd ") + FromTime.Time.ToString("c");
 				String newEt = DateFrom.Date.ToString("yyyy-MM-dd ") + ToTime.Time.ToString("c");
 
-				if ( ToTime.Time > FromTime.Time )
+				if ( t2 > FromTime.Time )
 				{
 					int nPayID = rotaspread.payrates[cbPayRate.SelectedIndex].ID;
 					String szFunder = m_lfnd[cbFunder.SelectedIndex].description;

@@ -152,7 +152,7 @@ public static partial class Functions
     public static string MultiAddNonContractedFromToWithNotes(Req r)
     {
         int start = RotaMinute(r.Dec("at")), end = RotaMinute(r.Dec("until"));
-        string clash = RotaClash(r, r.DecInt("empid"), RotaDayOf(r.Dec("at")), start, end - start, 0);
+        string clash = RotaClash(r, r.DecInt("empid"), RotaDayOf(r.Dec("at")), start, RotaLength(start, end), 0);
         if (clash != null) return RotaMessage(clash);
         r.Execute(@"INSERT INTO rota_entries (type, day, start_min, end_min, employee_id, client_id, contract_id, group_id, pay_rate, notes, funder)
             VALUES ('Call', @p0, @p1, @p2, @p3, @p4, 0, @p5, (SELECT description FROM pay_rates WHERE id = @p6), @p7, @p8)",

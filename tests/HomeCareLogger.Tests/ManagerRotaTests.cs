@@ -322,6 +322,34 @@ namespace HomeCareLogger.Tests
             Updates(() => Tap("Save"));
             RotaException call = Tags(DayCell(Today.AddDays(1), Slot(18, 15), l => true)).Single();
             Assert.StartsWith("Shopping\r\nCarer Leaving: Not required", call.notes);
+
+            // Its rota message: the leaving carer not required, an arriving carer; then opened again.
+            Func<Label, bool> shopping = l => Tags(l).Any(t => t.rotaid == call.rotaid);
+            for (int n = 0; n < 2; n++)
+            {
+                DoubleTap(DayCell(Today.AddDays(1), Slot(18, 15), shopping));
+                ChooseTag("Shopping");
+                Answer("Add Rota Message");
+                WaitUntil(() => Screen is messageinput);
+                if (n == 0)
+                {
+                    foreach (Button plus in All<Button>().Where(b => b.Text == "+").ToList()) Tap(plus);
+                    Pick(All<Picker>()[1], "John Carer");
+                }
+                Assert.Equal("Shopping", Find<Editor>().Text);
+                Updates(() => Tap("Save"));
+            }
+            string notes = Tags(DayCell(Today.AddDays(1), Slot(18, 15), shopping)).Single(t => t.rotaid == call.rotaid).notes;
+            Assert.Equal(2, notes.Split("Carer Arriving").Length);
+            Assert.EndsWith("\r\nCarer Arriving: John Carer", notes);
+
+            // A visit that ends at midnight.
+            DoubleTap(DayCell(Today.AddDays(1), Slot(23), l => l.BackgroundColor == Color.White));
+            Answer("Add one off call");
+            WaitUntil(() => Screen is noncontractcall);
+            Input(() => All<TimePicker>()[1].Time = TimeSpan.Zero);
+            Updates(() => Tap("Save"));
+            Assert.NotEmpty(Tags(DayCell(Today.AddDays(1), Slot(23, 45), l => true)));
         }
 
         [Fact]
