@@ -357,7 +357,7 @@ namespace HomeCareLogger.Views
                                         // mode.
                                         if (szIds.Length > 2)
                                         {
-                                            szIds.Remove(0, 1);
+                                            szIds = szIds.Remove(0, 1);
                                             string areaString = "";
                                             foreach (string area in App.mp.selectedAreas)
                                             {
@@ -506,7 +506,7 @@ namespace HomeCareLogger.Views
                                         // reset.
                                         if (App.mp.Int32Parse(App.m_szServiceVer) > 1001)
                                         {
-                                            if (this.cbEmployees.SelectedIndex >= 0)
+                                            if (this.cbEmployeesC.SelectedIndex >= 0)
                                             {
                                                 EmployeeRecord l1 = this.ler[this.xref[this.cbEmployeesC.SelectedIndex]];
                                                 List<RotaException> messages = new List<RotaException>();
@@ -711,7 +711,7 @@ namespace HomeCareLogger.Views
                                         // Nothing is sent when no label is tagged.
                                         if (szIds.Length > 2)
                                         {
-                                            szIds.Remove(0, 1);
+                                            szIds = szIds.Remove(0, 1);
                                             string areaString = "";
                                             foreach (string area in App.mp.selectedAreas)
                                             {

@@ -336,7 +336,7 @@ namespace HomeCareLogger.Views
 									}
 									if (szIDs.Length > 2)
 									{
-										szIDs.Remove(0, 1);
+										szIDs = szIDs.Remove(0, 1);
 										string szArea = "";
 										foreach (string s2 in App.mp.selectedAreas)
 										{
@@ -666,7 +666,7 @@ namespace HomeCareLogger.Views
 									}
 									if (szIDs.Length > 2)
 									{
-										szIDs.Remove(0, 1);
+										szIDs = szIDs.Remove(0, 1);
 										string szArea = "";
 										foreach (string s2 in App.mp.selectedAreas)
 										{
