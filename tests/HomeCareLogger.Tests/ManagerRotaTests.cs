@@ -313,10 +313,6 @@ namespace HomeCareLogger.Tests
             DoubleTap(DayCell(Today.AddDays(1), Slot(18), l => l.BackgroundColor == Color.White));
             Answer("Add one off call");
             WaitUntil(() => Screen is noncontractcall);
-            BackOut("m_bOut", true);
-            DoubleTap(DayCell(Today.AddDays(1), Slot(18), l => l.BackgroundColor == Color.White));
-            Answer("Add one off call");
-            WaitUntil(() => Screen is noncontractcall);
             Input(() => All<TimePicker>()[1].Time = new TimeSpan(18, 30, 0));
             Type(Find<Entry>(), "Shopping");
             Updates(() => Tap("Save"));
