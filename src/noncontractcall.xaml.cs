@@ -73,8 +73,8 @@ namespace HomeCareLogger.Views
 
 			parent.Navigation.PushAsync(asel);
 
-			// Completes only after Save or Cancel sets m_bOut; it polls every 200 ms on a pool
-			// thread and always yields an empty string.
+			// Completes only after Save, Cancel or the back button sets m_bOut; it polls every
+			// 200 ms on a pool thread and always yields an empty string.
 			return Task.Run<String>(() =>
 			{
 				while (!asel.m_bOut)
@@ -95,9 +95,8 @@ namespace HomeCareLogger.Views
 			}
 			TimeSpan t1 = t2 - FromTime.Time;
 
-			// Compares the raw picker values, so an end of 00:00 with any later start is rejected
-			// here even though t2 was moved to 24:00.
-			if (ToTime.Time < FromTime.Time)
+			// Compares with t2, so an end of 00:00 counts as midnight at the end of the day.
+			if (t2 < FromTime.Time)
 			{
 				DisplayAlert("Shift Time", "End time must be greater than start time", "OK");
 				return;
@@ -132,7 +131,7 @@ namespace HomeCareLogger.Views
 				String newAt = DateFrom.Date.ToString("yyyy-MM-dd ") + FromTime.Time.ToString("c");
 				String newEt = DateFrom.Date.ToString("yyyy-MM-dd ") + ToTime.Time.ToString("c");
 
-				if ( ToTime.Time > FromTime.Time )
+				if ( t2 > FromTime.Time )
 				{
 					int nPayID = rotaspread.payrates[cbPayRate.SelectedIndex].ID;
 					String szFunder = m_lfnd[cbFunder.SelectedIndex].description;
@@ -186,6 +185,13 @@ namespace HomeCareLogger.Views
 		{
 			Navigation.PopAsync();
 			m_bOut = true;
+		}
+
+		// The back button leaves as Cancel does.
+		protected override bool OnBackButtonPressed()
+		{
+			Cancel_Tapped(this, EventArgs.Empty);
+			return true;
 		}
 
 		/// <summary>

@@ -357,7 +357,7 @@ namespace HomeCareLogger.Views
                                         // mode.
                                         if (szIds.Length > 2)
                                         {
-                                            szIds.Remove(0, 1);
+                                            szIds = szIds.Remove(0, 1);
                                             string areaString = "";
                                             foreach (string area in App.mp.selectedAreas)
                                             {
@@ -385,10 +385,10 @@ namespace HomeCareLogger.Views
                                     else if (result == "Cancel")
                                     {
                                         // The chosen cancel wording is sent as the action value.
-                                        // Pressing Close leaves it as whatever the action sheet
-                                        // returned for Close.
+                                        // Pressing Close leaves the call as it is.
                                         string[] cancelActions = { "Cancelled", "Cancelled (Chargeable)", "Cancelled (Payable and Chargeable)" };
                                         string result2 = await Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("Perform Action", "", "Close", cancelActions);
+                                        if (Array.IndexOf(cancelActions, result2) < 0) { i++; continue; }
 
                                         string szIds = result2;
 
@@ -506,7 +506,7 @@ namespace HomeCareLogger.Views
                                         // reset.
                                         if (App.mp.Int32Parse(App.m_szServiceVer) > 1001)
                                         {
-                                            if (this.cbEmployees.SelectedIndex >= 0)
+                                            if (this.cbEmployeesC.SelectedIndex >= 0)
                                             {
                                                 EmployeeRecord l1 = this.ler[this.xref[this.cbEmployeesC.SelectedIndex]];
                                                 List<RotaException> messages = new List<RotaException>();
@@ -711,7 +711,7 @@ namespace HomeCareLogger.Views
                                         // Nothing is sent when no label is tagged.
                                         if (szIds.Length > 2)
                                         {
-                                            szIds.Remove(0, 1);
+                                            szIds = szIds.Remove(0, 1);
                                             string areaString = "";
                                             foreach (string area in App.mp.selectedAreas)
                                             {
@@ -739,6 +739,8 @@ namespace HomeCareLogger.Views
                                     {
                                         string[] cancelActions = { "Cancelled", "Cancelled (Chargeable)", "Cancelled (Payable and Chargeable)" };
                                         string result2 = await Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("Perform Action", "", "Close", cancelActions);
+                                        // Pressing Close leaves the call as it is.
+                                        if (Array.IndexOf(cancelActions, result2) < 0) { i++; continue; }
 
                                         string szIds = result2;
 

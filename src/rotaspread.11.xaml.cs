@@ -44,8 +44,8 @@ namespace HomeCareLogger.Views
 						else {
 							re.message = "Move the call at " + st1 + ":" + st1m.ToString("00") + " currently covered by " + rotaMove.szEmployee + " to " + ce.szEmployee + " at " + st2 + ":" + st2m.ToString("00");
 							re.button = "Yes";
-							// Anything other than "No", including a dismissed dialog, counts as
-							// confirmation.
+							// Anything other than "No" counts as confirmation; the back button
+							// answers "No".
 							if ((await actionselect.Show("Confirm", "No", "Yes", this, ler)) != "No") {
 								string szArea = "";
 								// Builds a quoted, comma-separated area list, such as
@@ -336,7 +336,7 @@ namespace HomeCareLogger.Views
 									}
 									if (szIDs.Length > 2)
 									{
-										szIDs.Remove(0, 1);
+										szIDs = szIDs.Remove(0, 1);
 										string szArea = "";
 										foreach (string s2 in App.mp.selectedAreas)
 										{
@@ -394,8 +394,10 @@ namespace HomeCareLogger.Views
 								else if (action == "Cancel")
 								{
 									// The chosen cancellation type is sent as the action text, so
-									// the server receives the exact option label.
+									// the server receives the exact option label. Closing the sheet
+									// without a type leaves the call as it is.
 									string action1 = await Application.Current.MainPage.DisplayActionSheet("Perform Action", "", "Close", new string[] { "Cancelled", "Cancelled (Chargeable)", "Cancelled (Payable and Chargeable)" });
+									if (action1 == null || !action1.StartsWith("Cancelled")) { nI++; continue; }
 									string szArea = "";
 									foreach (string s2 in App.mp.selectedAreas)
 									{
@@ -664,7 +666,7 @@ namespace HomeCareLogger.Views
 									}
 									if (szIDs.Length > 2)
 									{
-										szIDs.Remove(0, 1);
+										szIDs = szIDs.Remove(0, 1);
 										string szArea = "";
 										foreach (string s2 in App.mp.selectedAreas)
 										{

@@ -90,6 +90,16 @@ namespace HomeCareLogger.Tests
 
         string Exceptions => Label("Exceptions: ").Text;
 
+        /// <summary>The system back button on the open dialog: it pops, and the task its caller awaits
+        /// is released (the dialog's flag or result is set).</summary>
+        void BackOut(string field, object released)
+        {
+            Page dialog = Screen;
+            Back();
+            WaitUntil(() => Screen is rotaspread);
+            Assert.Equal(released, F(dialog, field));
+        }
+
         // ---- jobs ----
 
         [Fact]
@@ -206,9 +216,9 @@ namespace HomeCareLogger.Tests
         }
 
         /// <summary>Client / Carer (Mary, Jane): double tap Jane's 12:00 visit and take an action on it.</summary>
-        void VisitAction(string action)
+        void VisitAction(string action, bool open = true)
         {
-            ClientCarer("Mary", "Jane Helper");
+            if (open) ClientCarer("Mary", "Jane Helper");
             DoubleTap(DayCell(Today, Slot(12), l => Tags(l).Any(t => t.rotaid == 9201)));
             ChooseTag("Jane Helper");
             Answer(action);
@@ -220,6 +230,10 @@ namespace HomeCareLogger.Tests
         public void Visit_Cancel_WithRotaMessage()
         {
             VisitAction("Cancel");
+            Answer("Close");
+            Pump();
+            Assert.IsType<rotaspread>(Screen);
+            VisitAction("Cancel", false);
             Answer("Cancelled (Chargeable)");
             WaitUntil(() => Screen is messageinput);
             Type(Find<Editor>(), "In hospital");
@@ -232,6 +246,9 @@ namespace HomeCareLogger.Tests
         public void Visit_AddRotaMessage()
         {
             VisitAction("Add Rota Message");
+            WaitUntil(() => Screen is messageinput);
+            BackOut("closed", true);
+            VisitAction("Add Rota Message", false);
             WaitUntil(() => Screen is messageinput);
             Type(Find<Editor>(), "Bring the key");
             Updates(() => Tap("Save"));
@@ -250,6 +267,18 @@ namespace HomeCareLogger.Tests
             ChooseTag("Tea call");
             Answer("Allocate calls of this contract type up to a selected end date");
             WaitUntil(() => Screen is selectenddate);
+            BackOut("m_bLeave", true);
+            DoubleTap(DayCell(Today.AddDays(1), Slot(16), teaCall));
+            ChooseTag("Tea call");
+            Answer("Allocate calls of this contract type up to a selected end date");
+            WaitUntil(() => Screen is selectenddate);
+            Tap("Cancel");
+            Pump();
+            Assert.Equal("Albert Jones (19)", Shortfall());
+            DoubleTap(DayCell(Today.AddDays(1), Slot(16), teaCall));
+            ChooseTag("Tea call");
+            Answer("Allocate calls of this contract type up to a selected end date");
+            WaitUntil(() => Screen is selectenddate);
             SetDate(All<DatePicker>()[1], Today.AddDays(2));
             Updates(() => Tap("Allocate"));
             Assert.Equal("Albert Jones (17)", Shortfall());
@@ -257,6 +286,8 @@ namespace HomeCareLogger.Tests
             DoubleTap(DayCell(Today.AddDays(3), Slot(16), teaCall));
             ChooseTag("Tea call");
             Answer("Allocate all displayed calls of this contract type");
+            DoubleTap(DayCell(Today.AddDays(3), Slot(16), l => true));
+            BackOut("m_out", "No");
             DoubleTap(DayCell(Today.AddDays(3), Slot(16), l => true));
             Updates(() => Tap("Yes"));
             Assert.Equal("Albert Jones (13)", Shortfall());
@@ -287,6 +318,34 @@ namespace HomeCareLogger.Tests
             Updates(() => Tap("Save"));
             RotaException call = Tags(DayCell(Today.AddDays(1), Slot(18, 15), l => true)).Single();
             Assert.StartsWith("Shopping\r\nCarer Leaving: Not required", call.notes);
+
+            // Its rota message: the leaving carer not required, an arriving carer; then opened again.
+            Func<Label, bool> shopping = l => Tags(l).Any(t => t.rotaid == call.rotaid);
+            for (int n = 0; n < 2; n++)
+            {
+                DoubleTap(DayCell(Today.AddDays(1), Slot(18, 15), shopping));
+                ChooseTag("Shopping");
+                Answer("Add Rota Message");
+                WaitUntil(() => Screen is messageinput);
+                if (n == 0)
+                {
+                    foreach (Button plus in All<Button>().Where(b => b.Text == "+").ToList()) Tap(plus);
+                    Pick(All<Picker>()[1], "John Carer");
+                }
+                Assert.Equal("Shopping", Find<Editor>().Text);
+                Updates(() => Tap("Save"));
+            }
+            string notes = Tags(DayCell(Today.AddDays(1), Slot(18, 15), shopping)).Single(t => t.rotaid == call.rotaid).notes;
+            Assert.Equal(2, notes.Split("Carer Arriving").Length);
+            Assert.EndsWith("\r\nCarer Arriving: John Carer", notes);
+
+            // A visit that ends at midnight.
+            DoubleTap(DayCell(Today.AddDays(1), Slot(23), l => l.BackgroundColor == Color.White));
+            Answer("Add one off call");
+            WaitUntil(() => Screen is noncontractcall);
+            Input(() => All<TimePicker>()[1].Time = TimeSpan.Zero);
+            Updates(() => Tap("Save"));
+            Assert.NotEmpty(Tags(DayCell(Today.AddDays(1), Slot(23, 45), l => true)));
         }
 
         [Fact]
