@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 
 namespace HomeCareLogger.Views {
@@ -37,13 +38,13 @@ namespace HomeCareLogger.Views {
                 string szSU = ((TapLabel)s).ServiceUser;
                 string szSUID = ((TapLabel)s).SUID;
                 string szDate = ((TapLabel)s).Date;
-                DateTime szBefore = DateTime.Parse(((TapLabel)s).Date);
+                DateTime szBefore = DateTime.ParseExact(((TapLabel)s).Date, "dd/MM/yy", CultureInfo.InvariantCulture);
                 string szTime = szBefore.ToString("dddd dd/MM/yyyy") + " " + ((TapLabel)s).Start;
                 DateTime now = DateTime.Now;
                 DateTime shiftdate = DateTime.Now;
                 try
                 {
-                    shiftdate = DateTime.Parse(szDate);
+                    shiftdate = DateTime.ParseExact(szDate, "dd/MM/yy", CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -158,10 +159,10 @@ namespace HomeCareLogger.Views {
                                     dt1t.JobFunction = elem[4];
                                 }
 
-                                // Index 8 is read only for service versions above 1024. Column 3's
-                                // text still reads elem[8] whatever the version, so rows must
-                                // carry nine fields.
-                                if (App.mp.Int32Parse(App.m_szServiceVer) > 1024)
+                                // Index 8 is read only for service versions above 1024 and
+                                // rows that carry it. Column 3's text is empty for a row
+                                // without it.
+                                if (App.mp.Int32Parse(App.m_szServiceVer) > 1024 && elem.Length > 8)
                                 {
                                     if (elem[8].Length > 20)
                                     {
@@ -212,7 +213,7 @@ namespace HomeCareLogger.Views {
                                         dt1t.Text = elem[4];
                                         break;
                                     case 3:
-                                        dt1t.Text = elem[8];
+                                        dt1t.Text = elem.Length > 8 ? elem[8] : "";
                                         break;
                                 }
                                 dt1t.TextColor = dt1t.Colour;

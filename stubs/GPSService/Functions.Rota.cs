@@ -5,11 +5,12 @@ namespace GPSService;
 public static partial class Functions
 {
     /// <summary>The carer's visits from..to, 9 cells a row: id, dd/MM/yy, start, end, sub area (or
-    /// "Cancelled"), client, client id, lock flag, pay rate.</summary>
+    /// "Cancelled"), client, client id, lock flag, pay rate (left out by a service version up to 1024).</summary>
     public static string AndroidRotaFromTo(Req r) =>
         Reply.Rows(r.Query(@"SELECT e.id, strftime('%d/%m/', e.day) || substr(e.day, 3, 2),
             printf('%02d:%02d', e.start_min / 60, e.start_min % 60), printf('%02d:%02d', e.end_min / 60, e.end_min % 60),
-            CASE WHEN e.pay_rate LIKE 'Cancelled%' THEN 'Cancelled' ELSE IFNULL(g.description, e.type) END, IFNULL(c.name, ''), e.client_id, e.lock_call, e.pay_rate
+            CASE WHEN e.pay_rate LIKE 'Cancelled%' THEN 'Cancelled' ELSE IFNULL(g.description, e.type) END, IFNULL(c.name, ''), e.client_id, e.lock_call"
+            + (int.Parse(r.Scalar("SELECT version FROM service")) > 1024 ? ", e.pay_rate" : "") + @"
             FROM rota_entries e LEFT JOIN TEMPLATE_1005 c ON c.DOC_ID = e.client_id LEFT JOIN job_groups g ON g.id = e.group_id
             WHERE e.employee_id = @p0 AND e.day BETWEEN substr(@p1, 1, 10) AND substr(@p2, 1, 10)
             ORDER BY e.day, e.start_min", r.Raw("nID"), r.Raw("from"), r.Raw("to")));

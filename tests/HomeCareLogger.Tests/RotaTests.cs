@@ -74,6 +74,37 @@ namespace HomeCareLogger.Tests
             Assert.Empty(Phone.Dialogs);
         }
 
+        /// <summary>An older server (version 1024) sends rows without the pay rate, to a US phone: the
+        /// visits are listed, and one dated past the 12th opens its details for its own date.</summary>
+        [Fact]
+        public void MyRota_OlderServer_UsPhone_VisitOpensForItsDate()
+        {
+            DateTime day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 20);
+            Db("UPDATE service SET version = 1024");
+            Db("INSERT INTO rota_entries (id, day, start_min, end_min, employee_id, client_id, contract_id, group_id) VALUES (9901, @p0, 1080, 1110, 7, 101, 0, 1)",
+                day.ToString("yyyy-MM-dd"));
+            string locale = PhoneHost.Platform.Locale;
+            PhoneHost.Platform.Locale = "en-US";
+            try
+            {
+                OpenMyRota();
+                Assert.Equal(new[] { DateTime.Today.ToString("dddd dd/MM/yyyy"), "09:00 - 09:30", "10:00 - 10:45", "12:00 - 12:30", "16:00 - 16:30" }, Rota());
+                TapImage("Calendar.jpg");
+                SetDate(All<DatePicker>()[1], day);
+                SetDate(All<DatePicker>()[0], day);
+                Tap("Search");
+                Pump();
+                Tap(Find<Label>(l => l.Text == "18:00 - 18:30"));
+                Pump();
+                Assert.IsType<shiftinfo>(Screen);
+                Assert.StartsWith("CALL DETAILS\r\n" + day.ToString("dddd dd/MM/yyyy") + " 18:00 - 18:30", PhoneHost.Screen.LabelText(Label("CALL DETAILS")));
+            }
+            finally
+            {
+                PhoneHost.Platform.Locale = locale;
+            }
+        }
+
         [Fact]
         public void MyRota_UserWithoutEmployee_IsWarned()
         {
