@@ -398,23 +398,28 @@ namespace HomeCareLogger.Views
                 Label labelToScroll = null; 
                 // The time header and the grid scroll as a pair. Each handler sets the other
                 // side's block flag before mirroring, so the echoed Scrolled event does not bounce
-                // back. UnblockScroll must clear the flags afterwards.
-                scrollInner2.Scrolled += (sender, e) =>
+                // back. UnblockScroll must clear the flags afterwards. The first rebuild hooks
+                // them; later rebuilds keep the same pair.
+                if (!bScrollHooked)
                 {
-                    if (bBlockScroll2)
-                        return;
-                    bBlockScroll3 = true;
-                    scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-                    UnblockScroll();
-                };
-                scrollInner3.Scrolled += (sender, e) =>
-                {
-                    if (bBlockScroll3)
-                        return;
-                    bBlockScroll2 = true;
-                    scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-                    UnblockScroll();
-                };
+                    bScrollHooked = true;
+                    scrollInner2.Scrolled += (sender, e) =>
+                    {
+                        if (bBlockScroll2)
+                            return;
+                        bBlockScroll3 = true;
+                        scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+                        UnblockScroll();
+                    };
+                    scrollInner3.Scrolled += (sender, e) =>
+                    {
+                        if (bBlockScroll3)
+                            return;
+                        bBlockScroll2 = true;
+                        scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+                        UnblockScroll();
+                    };
+                }
                 int nCount = 0;
                 StackLayout st = new StackLayout();
                 st.Margin = 0.5;

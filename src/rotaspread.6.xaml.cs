@@ -129,24 +129,29 @@ namespace HomeCareLogger.Views
 
 			// The two scroll views mirror each other's offsets. Each handler sets the other view's
 			// block flag before scrolling it, so the mirrored Scrolled event does not bounce back
-			// and start a loop. UnblockScroll is relied on to clear the flags again.
-			scrollInner2.Scrolled += new EventHandler<ScrolledEventArgs>((object sender, ScrolledEventArgs e) =>
+			// and start a loop. UnblockScroll is relied on to clear the flags again. They are
+			// hooked by the first rebuild only.
+			if (!bScrollHooked)
 			{
-				if (bBlockScroll2) return;
+				bScrollHooked = true;
+				scrollInner2.Scrolled += new EventHandler<ScrolledEventArgs>((object sender, ScrolledEventArgs e) =>
+				{
+					if (bBlockScroll2) return;
 
-				bBlockScroll3 = true;
-				scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-				UnblockScroll();
-			});
+					bBlockScroll3 = true;
+					scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+					UnblockScroll();
+				});
 
-			scrollInner3.Scrolled += new EventHandler<ScrolledEventArgs>((object sender, ScrolledEventArgs e) =>
-			{
-				if (bBlockScroll3) return;
+				scrollInner3.Scrolled += new EventHandler<ScrolledEventArgs>((object sender, ScrolledEventArgs e) =>
+				{
+					if (bBlockScroll3) return;
 
-				bBlockScroll2 = true;
-				scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-				UnblockScroll();
-			});
+					bBlockScroll2 = true;
+					scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+					UnblockScroll();
+				});
+			}
 
 			int i = 0;
 

@@ -21,12 +21,16 @@ namespace HomeCareLogger.Views
             nUnacceptTot = 0;
             nCancelledTot = 0;
             int w = (int)Application.Current.MainPage.Width;
-            scrollInner2.Scrolled += delegate (object sender, ScrolledEventArgs e) {
-                scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-            };
-            scrollInner3.Scrolled += delegate (object sender, ScrolledEventArgs e) {
-                scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-            };
+            if (!bScrollHooked)
+            {
+                bScrollHooked = true;
+                scrollInner2.Scrolled += delegate (object sender, ScrolledEventArgs e) {
+                    scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+                };
+                scrollInner3.Scrolled += delegate (object sender, ScrolledEventArgs e) {
+                    scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+                };
+            }
             int y = 0;
             StackLayout s = new StackLayout { Margin = 0.5, Padding = 0.5, BackgroundColor = Color.Black, Spacing = 1, Orientation = StackOrientation.Horizontal };
             StackLayout soff = new StackLayout { Margin = 0.5, Padding = 0.5, BackgroundColor = Color.Black, Spacing = 1, Orientation = StackOrientation.Horizontal };

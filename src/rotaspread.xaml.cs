@@ -45,6 +45,8 @@ namespace HomeCareLogger.Views
         string m_szTo = "";
         private bool bBlockScroll2 = false;
         private bool bBlockScroll3 = false;
+        // Set once the grid rebuilds have hooked the scroll mirroring, so it is hooked only once.
+        private bool bScrollHooked = false;
         public int orientation = 1;
         public List<StorageType> employees = new List<StorageType>();
         public List<StorageType> clients = new List<StorageType>();

@@ -162,6 +162,12 @@ namespace HomeCareLogger.Tests
             Tap(Find<Button>(b => b.Text == "Refresh"));
             Updates(() => Tap("Refresh"));
             Assert.Equal("Exceptions: 7", Exceptions);
+            // The grid was drawn twice; a sideways scroll of it still moves the time header once.
+            var body = (ScrollView)F(rotaspread.m_rs, "scrollInner2");
+            int headerScrolls = 0;
+            ((IScrollViewController)F(rotaspread.m_rs, "scrollInner3")).ScrollToRequested += (s, e) => headerScrolls++;
+            Input(() => ((IScrollViewController)body).SetScrolledPosition(100, 0));
+            Assert.Equal(1, headerScrolls);
         }
 
         [Fact]
