@@ -263,11 +263,11 @@ namespace HomeCareLogger.Views
                                         cr.cc.Add(cc);
 
                                         // Flags a call that overlaps the window of now plus or
-                                        // minus two slots (30 minutes). It uses the raw end value,
-                                        // so an end of 0 gives 0 >= x - 2 and passes only in the
-                                        // first half hour of the day. With x = 58, a call from 840
-                                        // to 870 gives 56 >= 56 and 56 <= 60, so it is flagged.
-                                        if ((en / 15) >= (x - 2) && (st / 15) <= (x + 2))
+                                        // minus two slots (30 minutes). It uses the end after the
+                                        // rewrite above, so an end of 0 counts as 1440. With x = 58,
+                                        // a call from 840 to 870 gives 58 >= 56 and 56 <= 60, so it
+                                        // is flagged.
+                                        if ((cc.leave / 15) >= (x - 2) && (st / 15) <= (x + 2))
                                         {
                                             cr.hasCalls = "2";
                                         }
@@ -838,7 +838,7 @@ namespace HomeCareLogger.Views
                                         cc.nState = 1;
                                         cr.cc.Add(cc);
 
-                                        if ((en / 15) >= (x - 2) && (st / 15) <= (x + 2))
+                                        if ((cc.leave / 15) >= (x - 2) && (st / 15) <= (x + 2))
                                         {
                                             cr.hasCalls = "2";
                                         }

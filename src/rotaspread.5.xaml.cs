@@ -555,6 +555,8 @@ namespace HomeCareLogger.Views
                             }
                             foreach (var c in lc.cc)
                             {
+                                if (dtDateFrom.Date != DateTime.Parse(c.dtDay).Date)
+                                    continue;
                                 for (int j = c.arrive; j < c.leave; j++)
                                 {
                                     numCalls2[j]++;
@@ -668,9 +670,9 @@ namespace HomeCareLogger.Views
                                 {
                                     DateTime dt1 = DateTime.Parse(c.dtDay).Date;
                                     // Extra-call detection runs only on the first row, so each
-                                    // slot is counted once. A call with no contract for that day
-                                    // turns the slot Salmon. It is not filtered by dtDateFrom.
-                                    if (i == 0)
+                                    // slot is counted once. A call of the shown day with no
+                                    // contract for that day turns the slot Salmon.
+                                    if (i == 0 && dtDateFrom.Date == dt1)
                                     {
                                         if (j >= c.arrive / 15 && j < c.leave / 15)
                                         {
@@ -944,6 +946,7 @@ namespace HomeCareLogger.Views
                                                 ls[j].calltype = 0;
                                                 ls[j].employeeid = c.employeeid;
                                                 ls[j].szEmployee = c.szEmployee;
+                                                ls[j].segSt = c.arrive / 15;
                                                 ls[j].rotaID = c.docid;
 
                                                 // Clocking marks on the first slot of a call: XX for
