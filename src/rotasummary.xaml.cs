@@ -17,6 +17,7 @@ namespace HomeCareLogger.Views
 		List<EmployeeRecord> ler = new List<EmployeeRecord>();
 		public List<ContractCall> crn = new List<ContractCall>();
 		bool m_bFirst = true;
+		bool m_bScrollHooked = false;
         int totalCalls = 0, totalLength = 0;
 		public int nSize = 20;
 		int m_nDays = 7;
@@ -668,11 +669,10 @@ namespace HomeCareLogger.Views
 										cc.nState = 1;
 
                                         er.cc.Add(cc);
-                                        // This flags carers with a call overlapping a window of
-                                        // about 30 minutes either side of now. It compares only
-                                        // the time of day, not the date, so a call on any loaded
-                                        // day can match.
-                                        if ((leave/15 >= nNow-2) && (arrive/15 <= nNow+2))
+                                        // This flags carers with a call today overlapping a window
+                                        // of about 30 minutes either side of now. An end before the
+                                        // start runs past midnight.
+                                        if ((DateTime.Parse(cc.dtDay).Date == dtNow.Date) && ((arrive > leave ? leave + 1440 : leave)/15 >= nNow-2) && (arrive/15 <= nNow+2))
                                         {
                                             er.hasCalls = "2";
                                         }
@@ -694,8 +694,13 @@ namespace HomeCareLogger.Views
 										int leave = 0;
 										string szClocked = "";
 										string szDir = "";
+										string szClockDay = "";
 										foreach (var attr2 in xe.Attributes())
 										{
+											if (attr2.Name == "DATE")
+											{
+												szClockDay = attr2.Value;
+											}
 											if (attr2.Name == "CALLSTART")
 											{
 												szClocked = attr2.Value;
@@ -715,13 +720,17 @@ namespace HomeCareLogger.Views
                                                 szDir = attr2.Value;
                                             }
 										}
-										// One clock record can be matched to the first call whose
-										// client matches and whose times fall within 60 minutes,
-										// or failing that 120 minutes. The xe.Parent check stops
-										// the same record, once removed, from being assigned to a
-										// second call in the same loop.
+										// One clock record can be matched to the first call on its
+										// date whose client matches and whose times fall within 60
+										// minutes, or failing that 120 minutes. The xe.Parent check
+										// stops the same record, once removed, from being assigned
+										// to a second call in the same loop.
 										foreach (EmployeeCall efc in er.cc)
 										{
+                                            if (efc.dtDay != szClockDay)
+                                            {
+                                                continue;
+                                            }
                                             if ((szDir == "In") || (szDir == "Undefined"))
                                             {
                                                 if (efc.dtIn == "")
@@ -881,15 +890,20 @@ namespace HomeCareLogger.Views
             };
 
 			// The header day row and the body cells scroll horizontally in separate views. Each
-			// view mirrors the other's offset so the columns stay aligned.
-			scrollInner2.Scrolled += (sender, e) =>
-            {
-				scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-            };
-			scrollInner3.Scrolled += (sender, e) =>
-            {
-				scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-            };
+			// view mirrors the other's offset so the columns stay aligned. The first redraw hooks
+			// the pair; later redraws keep it.
+			if (!m_bScrollHooked)
+			{
+				m_bScrollHooked = true;
+				scrollInner2.Scrolled += (sender, e) =>
+				{
+					scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+				};
+				scrollInner3.Scrolled += (sender, e) =>
+				{
+					scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+				};
+			}
 
             totalCalls = 0;
             totalLength = 0;
