@@ -398,23 +398,28 @@ namespace HomeCareLogger.Views
                 Label labelToScroll = null; 
                 // The time header and the grid scroll as a pair. Each handler sets the other
                 // side's block flag before mirroring, so the echoed Scrolled event does not bounce
-                // back. UnblockScroll must clear the flags afterwards.
-                scrollInner2.Scrolled += (sender, e) =>
+                // back. UnblockScroll must clear the flags afterwards. The first rebuild hooks
+                // them; later rebuilds keep the same pair.
+                if (!bScrollHooked)
                 {
-                    if (bBlockScroll2)
-                        return;
-                    bBlockScroll3 = true;
-                    scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-                    UnblockScroll();
-                };
-                scrollInner3.Scrolled += (sender, e) =>
-                {
-                    if (bBlockScroll3)
-                        return;
-                    bBlockScroll2 = true;
-                    scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
-                    UnblockScroll();
-                };
+                    bScrollHooked = true;
+                    scrollInner2.Scrolled += (sender, e) =>
+                    {
+                        if (bBlockScroll2)
+                            return;
+                        bBlockScroll3 = true;
+                        scrollInner3.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+                        UnblockScroll();
+                    };
+                    scrollInner3.Scrolled += (sender, e) =>
+                    {
+                        if (bBlockScroll3)
+                            return;
+                        bBlockScroll2 = true;
+                        scrollInner2.ScrollToAsync(e.ScrollX, e.ScrollY, false);
+                        UnblockScroll();
+                    };
+                }
                 int nCount = 0;
                 StackLayout st = new StackLayout();
                 st.Margin = 0.5;
@@ -550,6 +555,8 @@ namespace HomeCareLogger.Views
                             }
                             foreach (var c in lc.cc)
                             {
+                                if (dtDateFrom.Date != DateTime.Parse(c.dtDay).Date)
+                                    continue;
                                 for (int j = c.arrive; j < c.leave; j++)
                                 {
                                     numCalls2[j]++;
@@ -663,9 +670,9 @@ namespace HomeCareLogger.Views
                                 {
                                     DateTime dt1 = DateTime.Parse(c.dtDay).Date;
                                     // Extra-call detection runs only on the first row, so each
-                                    // slot is counted once. A call with no contract for that day
-                                    // turns the slot Salmon. It is not filtered by dtDateFrom.
-                                    if (i == 0)
+                                    // slot is counted once. A call of the shown day with no
+                                    // contract for that day turns the slot Salmon.
+                                    if (i == 0 && dtDateFrom.Date == dt1)
                                     {
                                         if (j >= c.arrive / 15 && j < c.leave / 15)
                                         {
@@ -939,6 +946,7 @@ namespace HomeCareLogger.Views
                                                 ls[j].calltype = 0;
                                                 ls[j].employeeid = c.employeeid;
                                                 ls[j].szEmployee = c.szEmployee;
+                                                ls[j].segSt = c.arrive / 15;
                                                 ls[j].rotaID = c.docid;
 
                                                 // Clocking marks on the first slot of a call: XX for
