@@ -201,6 +201,9 @@ namespace HomeCareLogger.Views
         /// </summary>
         public bool Save(string szComments)
         {
+            // With no evaluation loaded (its request failed or returned none) there is nothing to save.
+            if (szEvaluationsRows == null || cbEvaluations.SelectedIndex < 0)
+                return true;
             string szSave = "";
 
             foreach (insp ins in items)

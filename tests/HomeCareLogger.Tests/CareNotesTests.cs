@@ -115,6 +115,22 @@ namespace HomeCareLogger.Tests
         }
 
         [Fact]
+        public void CareNotes_EvaluationsNotLoaded_SaveSendsNothing()
+        {
+            LogInAs();
+            OpenCarePage();
+            SetServer("127.0.0.1:1");
+            Tap("Notes");
+            Pump();
+            ExpectAlert("Communications Problem", "Server not found");
+            SetServer(Server);
+            Tap(ImageButton("SaveButton2.png"));
+            Pump();
+            Assert.IsType<carenotes>(Screen);
+            Assert.Equal("2", Db("SELECT COUNT(*) FROM care_notes")[0][0]);
+        }
+
+        [Fact]
         public void CarePlan_FromPlanButton_ShowsGridWithHeadings()
         {
             OpenVisit();
