@@ -64,8 +64,8 @@ namespace HomeCareLogger.Views
 
             string szDateRange = DateFrom.Date.ToString("dd-MM-yyyy") + " - " + DateTo.Date.ToString("dd-MM-yyyy");
             string szSearchCriteria = cbArea.Items[cbArea.SelectedIndex] + " : " +
-                                      cbClient.Items[cbClient.SelectedIndex] + " : " +
-                                      cbEmp.Items[cbEmp.SelectedIndex];
+                                      cbClient.SelectedItem + " : " +
+                                      cbEmp.SelectedItem;
 
             Navigation.PushAsync(new calllogreportpage(
                 szAreasString,

@@ -123,6 +123,26 @@ namespace HomeCareLogger.Tests
         }
 
         [Fact]
+        public void CallLogReport_ListsNotLoaded_CreateReportsAll()
+        {
+            LogIn();
+            Tap("Call Log");
+            Pump();
+            SetServer("127.0.0.1:1");
+            Tap("Report");
+            Pump();
+            ExpectAlert("Communications Problem", "Server not found");
+            ExpectAlert("Communications Problem", "Server not found");
+            SetServer(Server);
+            SetDate(All<DatePicker>()[0], DateTime.Today.AddDays(-2));
+            Tap("Create");
+            Pump();
+            Assert.IsType<calllogreportpage>(Screen);
+            Assert.True(Shows("All Areas :  : "));
+            Assert.Contains(ReportRows(), r => r.Contains("| Mary Smith | John Carer | Late call |"));
+        }
+
+        [Fact]
         public void AlarmsAndCareTasksOfTheAreas()
         {
             LogIn();
