@@ -88,7 +88,7 @@ namespace HomeCareLogger.Views
             private void ScoreText_SelectedIndexChanged(object sender, EventArgs e)
             {
                 MyPicker p = (MyPicker)sender;
-                if (p.SelectedIndex < p.Items.Count)
+                if (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count)
                 {
                     p.TextColor = p.clr[p.SelectedIndex];
                 }
@@ -168,7 +168,7 @@ namespace HomeCareLogger.Views
             private void ScoreText_SelectedIndexChanged(object sender, EventArgs e)
             {
                 MyPicker p = (MyPicker)sender;
-                if (p.SelectedIndex < p.Items.Count)
+                if (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count)
                 {
                     p.TextColor = p.clr[p.SelectedIndex];
                 }
