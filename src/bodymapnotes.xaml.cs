@@ -17,6 +17,8 @@ namespace HomeCareLogger.Views
         private bodymapobject m_bmo;
 
         private string[][] szBodyMapComments = null;
+        // Set by the first save reply that pops this page, so the replies to a multi-note save pop it once.
+        private bool m_bPopped = false;
 
         /// <summary>
         /// Builds the page for one body-map area. The area id and name come from bmo, and the notes
@@ -168,8 +170,8 @@ namespace HomeCareLogger.Views
         }
 
         /// <summary>
-        /// Only an "OK" reply refreshes the body map notes. Any reply of two or more characters
-        /// still pops the page.
+        /// Only an "OK" reply refreshes the body map notes. The first reply of two or more
+        /// characters pops the page; later replies (one per note saved) do not pop again.
         /// </summary>
         public bool HandleSaveComment(string szIn)
         {
@@ -188,7 +190,9 @@ namespace HomeCareLogger.Views
                         DisplayAlert("Communications Problem", "Body map download failed", "Close");
                     }
 
-                    Navigation.PopAsync();
+                    if (!m_bPopped)
+                        Navigation.PopAsync();
+                    m_bPopped = true;
                 }
             }
             return (true);
@@ -244,8 +248,8 @@ namespace HomeCareLogger.Views
                     }
                     else
                     {
-                        // Several notes can each start a request here. Every successful reply is
-                        // handled by HandleSaveComment, which pops the page.
+                        // Several notes can each start a request here. Every reply is handled by
+                        // HandleSaveComment, and the first one pops the page.
                         App.mp.CallServerFunctionRetry(this, szMessage, false, HandleSaveComment, HandleFail, true);
                         bNoDataToSave = false;
                     }
