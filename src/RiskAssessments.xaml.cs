@@ -78,7 +78,7 @@ namespace HomeCareLogger.Views
                 {
                     // The cache key joins client id and problem with ":::" so each pair gets its
                     // own entry.
-                    App.mp.CallServerFunctionRetryOff(this, "AndroidRAAssessments?nID=" + m_szID + "&szProblem=" + m_szProblem, false, HandleReturnAssessment, HandleFail, true, "AssessmentWords" + m_szID + ":::" + m_szProblem, m_bOffline);
+                    App.mp.CallServerFunctionRetryOff(this, "AndroidRAAssessments?nID=" + m_szID + "&szProblem=" + System.Uri.EscapeDataString(m_szProblem), false, HandleReturnAssessment, HandleFail, true, "AssessmentWords" + m_szID + ":::" + m_szProblem, m_bOffline);
                 }
                 else
                 {     

@@ -698,8 +698,8 @@ namespace HomeCareLogger.Views
 
            
             }
-            // The evaluation name is sent as szProblem with every '/' swapped for '_'. For
-            // example, "Mobility/Falls" becomes "Mobility_Falls".
+            // The evaluation name is sent as szProblem (escaped for the query string) with every
+            // '/' swapped for '_'. For example, "Mobility/Falls" becomes "Mobility_Falls".
             string szEvalLink = "";
             for (int j = 0; j < szEvaluationsRows[cbEvaluations.SelectedIndex][0].Length; j++)
             {
@@ -714,7 +714,7 @@ namespace HomeCareLogger.Views
 
                 }
             }
-            App.mp.CallServerFunctionRetry(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + szEvalLink, false, HandlePlan, HandleFail, true);
+            App.mp.CallServerFunctionRetry(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + Uri.EscapeDataString(szEvalLink), false, HandlePlan, HandleFail, true);
             // From here on, picker changes come from the worker, so alarm warnings are shown.
             init = true;
             return true;

@@ -79,7 +79,7 @@ namespace HomeCareLogger.Views
             // The rows request is sent before szIn is checked, so a null label reply still loads
             // the plan; HandleReturn then reads szLabelRows.Length, which needs szLabelRows to
             // have been set here.
-            App.mp.CallServerFunctionRetry(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + m_szEval, false, HandleReturn, HandleFail, true);
+            App.mp.CallServerFunctionRetry(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + Uri.EscapeDataString(m_szEval), false, HandleReturn, HandleFail, true);
             if (szIn != null)
             {
                 szLabelRows = App.mp.getReturnedRows(szIn);

@@ -30,10 +30,10 @@ public static partial class Functions
         return Reply.Rows(rows);
     }
 
-    /// <summary>The wording of the client's risk assessment, one paragraph a row.</summary>
+    /// <summary>The wording of the client's risk assessment, one paragraph a row (szProblem comes URL-encoded).</summary>
     public static string AndroidRAAssessments(Req r) =>
         Reply.Rows(r.Query("SELECT text FROM assessment_wording WHERE client_id = @p0 AND problem = @p1 ORDER BY ord",
-            r.Raw("nID"), r.Raw("szProblem")));
+            r.Raw("nID"), System.Net.WebUtility.UrlDecode(r.Raw("szProblem"))));
 
     /// <summary>The four headings of the assessment wording.</summary>
     public static string AndroidRALabels(Req r) =>

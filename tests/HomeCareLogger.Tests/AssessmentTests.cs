@@ -73,6 +73,21 @@ namespace HomeCareLogger.Tests
         }
 
         [Fact]
+        public void RiskAssessment_ProblemWithAmpersand_GetsItsWording()
+        {
+            Start();
+            Db("UPDATE assessments SET name = @p0 WHERE id = 21", "Falls & Trips");
+            Db("UPDATE assessment_wording SET problem = @p0 WHERE client_id = 101", "Falls & Trips");
+            LogInAs();
+            OpenCarePage();
+            OpenAssessment("Risk Assessments", "Falls & Trips");
+            Assert.True(Button("Assessment").IsEnabled);
+            Tap("Assessment");
+            Pump();
+            Assert.Contains("Trips on the hall rug", PhoneHost.Screen.LabelText(Label("Hazard")));
+        }
+
+        [Fact]
         public void HealthAssessment_SaveAndReopen()
         {
             LogInAs();

@@ -144,6 +144,27 @@ namespace HomeCareLogger.Tests
         }
 
         [Fact]
+        public void ProblemsWithAmpersand_CarePlanShown_AndNoteLinkedToItsPlan()
+        {
+            Start();
+            Db("UPDATE evaluations SET name = @p0 WHERE id = 9", "Mobility & Falls");
+            Db("UPDATE care_plans SET problem = @p0 WHERE problem = @p1", "Mobility & Falls", "Mobility/Falls");
+            Db("UPDATE evaluations SET name = @p0 WHERE id = 7", "Personal & Oral Care");
+            Db("UPDATE care_plans SET problem = @p0 WHERE id = 55", "Personal & Oral Care");
+            OpenVisit();
+            OpenEvaluation("Mobility & Falls");
+            Assert.IsType<pccareplan>(Screen);
+            Assert.True(Shows("Unsteady when standing"));
+            Tap(ImageButton("BackButton2.png"));
+            Tap("Personal & Oral Care");
+            Pump();
+            Tap(ImageButton("SaveButton2.png"));
+            Pump();
+            ExpectAlert("Save", "Record successfully saved");
+            Assert.Equal("55", Db("SELECT plan_id FROM care_notes ORDER BY id DESC LIMIT 1")[0][0]);
+        }
+
+        [Fact]
         public void CareFilter_ItemNotUsed_IsLeftOutOfTheEvaluation()
         {
             OpenVisit();
