@@ -52,10 +52,10 @@ namespace HomeCareLogger.Views {
                 int n = szLine.IndexOf("</body>");
                 if (n != -1)
                 {
-                    // Cuts the reply from "<body" to just after the first "</body>" (7 characters),
-                    // so an enclosing html element is dropped and XDocument.Parse sees the body.
+                    // Cuts the reply just after the first "</body>" (7 characters), so anything
+                    // after it is dropped and XDocument.Parse sees one body-terminated fragment.
                     // The cut text must still be well-formed XML, or Parse throws here.
-                    szLine = szLine.Substring(szLine.IndexOf("<body"), n + 7 - szLine.IndexOf("<body"));
+                    szLine = szLine.Substring(0, n + 7);
                     System.Xml.Linq.XDocument myDocument = System.Xml.Linq.XDocument.Parse(szLine);
                     IEnumerable<System.Xml.Linq.XNode> allnodes = myDocument.Descendants();
 

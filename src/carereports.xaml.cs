@@ -65,9 +65,9 @@ namespace HomeCareLogger.Views
 				int pos = xml2.IndexOf("</body>");
 				if (pos != -1)
 				{
-					// Keep the text from "<body" up to and including the 7-character "</body>" tag
-					// so that an enclosing html element does not reach the XML parser.
-					xml2 = xml2.Substring(xml2.IndexOf("<body"), pos + 7 - xml2.IndexOf("<body"));
+					// Keep the text up to and including the 7-character "</body>" tag so that
+					// anything the server appends after it does not reach the XML parser.
+					xml2 = xml2.Substring(0, pos + 7);
 					
 					XDocument doc = XDocument.Parse(xml2);
 					IEnumerable<XNode> nodes = doc.Descendants();

@@ -45,10 +45,10 @@ namespace HomeCareLogger.Views {
 				int nPos = szTemp.IndexOf("</body>");
 				if (nPos != -1)
 				{
-					// Cut from "<body" to just past "</body>" (7 characters), so an enclosing html
-					// element and trailing text do not reach the XML parser; a body that is not
-					// well-formed XML makes Parse throw.
-					szTemp = szTemp.Substring(szTemp.IndexOf("<body"), nPos + 7 - szTemp.IndexOf("<body"));
+					// Cut just past "</body>" (7 characters), so trailing text after the body does
+					// not reach the XML parser; a body that is not well-formed XML makes Parse
+					// throw.
+					szTemp = szTemp.Substring(0, nPos + 7);
 					XDocument xdocument = XDocument.Parse(szTemp);
 					IEnumerable<XNode> bodyElements = xdocument.Descendants();
 					XNode item = bodyElements.ElementAt(0);

@@ -7,11 +7,11 @@ namespace GPSService;
 /// <summary>Reports, call log and alarms (protocol.md §10).</summary>
 public static partial class Functions
 {
-    /// <summary>An XHTML page of tables, as reportpage and calllogreportpage render it: &lt;html&gt;&lt;body&gt;,
+    /// <summary>An XHTML fragment of tables, as reportpage and calllogreportpage render it: root &lt;body&gt;,
     /// the first row of each table bold.</summary>
     static string ReportBody(params (string[] head, List<string[]> rows)[] tables)
     {
-        var sb = new StringBuilder("<html><body>");
+        var sb = new StringBuilder("<body>");
         foreach (var (head, rows) in tables)
         {
             sb.Append("<table><tr>");
@@ -25,7 +25,7 @@ public static partial class Functions
             }
             sb.Append("</table>");
         }
-        return sb.Append("</body></html>").ToString();
+        return sb.Append("</body>").ToString();
     }
 
     const string ReportVisits = @"FROM rota_entries r JOIN employees e ON e.id = r.employee_id JOIN TEMPLATE_1005 c ON c.DOC_ID = r.client_id
