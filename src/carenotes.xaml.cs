@@ -201,6 +201,9 @@ namespace HomeCareLogger.Views
         /// </summary>
         public bool Save(string szComments)
         {
+            // With no evaluation loaded (its request failed or returned none) there is nothing to save.
+            if (szEvaluationsRows == null || cbEvaluations.SelectedIndex < 0)
+                return true;
             string szSave = "";
 
             foreach (insp ins in items)
@@ -695,8 +698,8 @@ namespace HomeCareLogger.Views
 
            
             }
-            // The evaluation name is sent as szProblem with every '/' swapped for '_'. For
-            // example, "Mobility/Falls" becomes "Mobility_Falls".
+            // The evaluation name is sent as szProblem (escaped for the query string) with every
+            // '/' swapped for '_'. For example, "Mobility/Falls" becomes "Mobility_Falls".
             string szEvalLink = "";
             for (int j = 0; j < szEvaluationsRows[cbEvaluations.SelectedIndex][0].Length; j++)
             {
@@ -711,7 +714,7 @@ namespace HomeCareLogger.Views
 
                 }
             }
-            App.mp.CallServerFunctionRetry(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + szEvalLink, false, HandlePlan, HandleFail, true);
+            App.mp.CallServerFunctionRetry(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + Uri.EscapeDataString(szEvalLink), false, HandlePlan, HandleFail, true);
             // From here on, picker changes come from the worker, so alarm warnings are shown.
             init = true;
             return true;

@@ -117,6 +117,22 @@ namespace HomeCareLogger.Tests
         }
 
         [Fact]
+        public void CareNotes_EvaluationsNotLoaded_SaveSendsNothing()
+        {
+            LogInAs();
+            OpenCarePage();
+            SetServer("127.0.0.1:1");
+            Tap("Notes");
+            Pump();
+            ExpectAlert("Communications Problem", "Server not found");
+            SetServer(Server);
+            Tap(ImageButton("SaveButton2.png"));
+            Pump();
+            Assert.IsType<carenotes>(Screen);
+            Assert.Equal("2", Db("SELECT COUNT(*) FROM care_notes")[0][0]);
+        }
+
+        [Fact]
         public void CarePlan_FromPlanButton_ShowsGridWithHeadings()
         {
             OpenVisit();
@@ -127,6 +143,27 @@ namespace HomeCareLogger.Tests
             int problem = labels.IndexOf("Problem");
             Assert.Equal(new[] { "Problem", "Need", "Goal", "Action", "Mobility", "Unsteady when standing", "No falls", "Walking frame within reach",
                 "Falls", "Fell in the bathroom last year", "Safe bathing", "Use the bath seat" }, labels.Skip(problem).Take(12));
+        }
+
+        [Fact]
+        public void ProblemsWithAmpersand_CarePlanShown_AndNoteLinkedToItsPlan()
+        {
+            Start();
+            Db("UPDATE evaluations SET name = @p0 WHERE id = 9", "Mobility & Falls");
+            Db("UPDATE care_plans SET problem = @p0 WHERE problem = @p1", "Mobility & Falls", "Mobility/Falls");
+            Db("UPDATE evaluations SET name = @p0 WHERE id = 7", "Personal & Oral Care");
+            Db("UPDATE care_plans SET problem = @p0 WHERE id = 55", "Personal & Oral Care");
+            OpenVisit();
+            OpenEvaluation("Mobility & Falls");
+            Assert.IsType<pccareplan>(Screen);
+            Assert.True(Shows("Unsteady when standing"));
+            Tap(ImageButton("BackButton2.png"));
+            Tap("Personal & Oral Care");
+            Pump();
+            Tap(ImageButton("SaveButton2.png"));
+            Pump();
+            ExpectAlert("Save", "Record successfully saved");
+            Assert.Equal("55", Db("SELECT plan_id FROM care_notes ORDER BY id DESC LIMIT 1")[0][0]);
         }
 
         [Fact]
