@@ -69,8 +69,9 @@ namespace HomeCareLogger.Views
             }
             asel.ToTime.Time = new TimeSpan(n1, n2, 0);
             parent.Navigation.PushAsync(asel);
-            // The returned task polls m_bOut every 200 ms until Save or Back sets it, so a caller
-            // awaiting Show resumes after the page is closed. It always yields an empty string.
+            // The returned task polls m_bOut every 200 ms until Save, Cancel or the back button sets
+            // it, so a caller awaiting Show resumes after the page is closed. It always yields an
+            // empty string.
             return Task.Run(() =>
                {
                    while (!asel.m_bOut)
@@ -162,6 +163,13 @@ namespace HomeCareLogger.Views
             Navigation.PopAsync();
             // Ends the wait loop in the task returned by Show.
             m_bOut = true;
+        }
+
+        // The back button leaves as Cancel does.
+        protected override bool OnBackButtonPressed()
+        {
+            Cancel_Tapped(this, EventArgs.Empty);
+            return true;
         }
     }
 }

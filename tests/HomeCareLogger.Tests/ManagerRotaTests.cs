@@ -306,6 +306,10 @@ namespace HomeCareLogger.Tests
             DoubleTap(DayCell(Today.AddDays(1), Slot(18), l => l.BackgroundColor == Color.White));
             Answer("Absence, training or unavailability");
             WaitUntil(() => Screen is absence);
+            BackOut("m_bOut", true);
+            DoubleTap(DayCell(Today.AddDays(1), Slot(18), l => l.BackgroundColor == Color.White));
+            Answer("Absence, training or unavailability");
+            WaitUntil(() => Screen is absence);
             Pick(Find<Picker>(), "Holiday");
             Input(() => All<TimePicker>()[1].Time = new TimeSpan(20, 0, 0));
             Updates(() => Tap("Save"));
